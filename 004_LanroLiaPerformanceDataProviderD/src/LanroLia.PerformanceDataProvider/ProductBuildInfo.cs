@@ -1,0 +1,18 @@
+using System.Reflection;
+
+namespace LanroLia
+{
+    internal class ProductBuildInfo
+    {
+        public const string AssemblyVersion = "2.4.0";
+        public const string AssemblyCopyright = "Copyright 2021 XXX";
+        public const string AssemblyFileVersion = "2.4.0.0";
+        public const string AssemblyInformationalVersion = "2.4.0";
+        public const string AssemblyTitle = "LanroLia.PerformanceDataService";
+        public const string AssemblyProduct = "LanroLia PDS";
+        public const string AssemblyCompany = "Bluefield Labs Ltd.";
+        
+        public const string AssemblyDescription = "Bluefield Labs Ltd.";
+        public const string AssemblyConfiguration = "release";
+    }
+}

@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using LanroLia.Performance.Client.DTO;
+using LanroLia.PerformanceManagement;
+using LanroLia.PerformanceManagement.CountersStore;
+using LanroLia.PerformanceManagement.ResourceMonitor;
+using LanroLia.Platform.Plugin.PerformanceDataProvider.Utils;
+
+namespace LanroLia.Platform.Plugin.PerformanceDataProvider.Monitors;
+
+public sealed class NetworkResourceMonitor : ResourceMonitorBase
+{
+    public NetworkResourceMonitor(IMetricStore metricStore)
+        : base(metricStore)
+    {
+        var counterInfo = new CounterBase[]
+        {
+            new Gauge<DtoNetworkMetric>("bytes_recv", m => m.Fields.BytesRecv),
+            new Gauge<DtoNetworkMetric>("bytes_sent", m => m.Fields.BytesSent)
+        };
+
+        RegisterCounters(counterInfo);
+    }
+
+    protected override IEnumerable<PerformanceCounterEntry> GetMetrics(long unixUtcFrom, long unixUtcTo, EDataSamplingRange samplingRange,
+        int samplingFactor, bool groupByHost, string[] counterNames = null, bool useAverageGroupFunction = true)
+    {
+        return base.GetMetrics(unixUtcFrom, unixUtcTo, samplingRange, samplingFactor, groupByHost, counterNames, false);
+    }
+
+    protected override List<ResourceEndpointData> SelectData(MetricStoreQuery query, string counterInstance, string[] counterNames = null)
+    {
+        var selector = new PerformanceDataSelector<DtoNetworkMetric>(
+            GetRawMetrics<DtoNetworkMetric>(query),
+            counterInstance,
+            GetCounters(counterNames),
+            hostSelector: m => m.Tags.Host,
+            tagSelector: m => m.Tags.Interface);
+
+        return selector.SelectData();
+    }
+}
