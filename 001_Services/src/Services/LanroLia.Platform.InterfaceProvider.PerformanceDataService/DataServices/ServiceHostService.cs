@@ -114,13 +114,13 @@ namespace LanroLia.Platform.InterfaceProvider.PerformanceDataService.DataService
         {
             switch (powerState.PowerAction)
             {
-                case PowerStateSettings.PowerActionEnum.HostShutdown:
+                case PowerStateSettings.PowerActionEnum.ShutdownEnum:
                     _managementService.ShutdownHost();
                     break;
-                case PowerStateSettings.PowerActionEnum.HostReboot:
+                case PowerStateSettings.PowerActionEnum.RestartEnum:
                     _managementService.RebootHost();
                     break;
-                case PowerStateSettings.PowerActionEnum.AppApplicationShutdown:
+                case PowerStateSettings.PowerActionEnum.RestartServiceEnum:
                     _managementService.RestartService();
                     break;
                 default:
