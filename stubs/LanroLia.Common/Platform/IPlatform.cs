@@ -1,5 +1,7 @@
 // Stand-in for the LanroLia platform framework: the platform as components and services see it.
 using System;
+using LanroLia.Common.Command;
+using LanroLia.Common.DTO;
 using LanroLia.Common.Security;
 using LanroLia.Common.Task;
 using Microsoft.Extensions.Configuration;
@@ -30,6 +32,11 @@ namespace LanroLia.Common
         /// Security provider of the platform.
         /// </summary>
         ISecurityProvider GetSecurityProvider();
+
+        /// <summary>
+        /// Runs a plug-in command on the plug-in that has a handler for it.
+        /// </summary>
+        DtoOperationResult ExecuteCommand(string commandName, object[] args, ICommandExecutionContext context = null);
     }
 
     /// <summary>

@@ -50,6 +50,11 @@ namespace LanroLia.Common.ComponentModel.Plugin
             }
         }
 
+        internal bool HasCommandHandler(string name)
+        {
+            return FindHandlers().Any(h => h.Key == name);
+        }
+
         private IEnumerable<KeyValuePair<string, MethodInfo>> FindHandlers()
         {
             return GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
