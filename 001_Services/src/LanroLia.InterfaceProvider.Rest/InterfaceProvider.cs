@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.OpenApi.Models;
 using LanroLia.Common;
 using LanroLia.Common.ComponentModel;
-using LanroLia.Common.ComponentModel.Attributes;
 using LanroLia.Common.InterfaceProvider.Rest;
 using LanroLia.Common.InterfaceProvider.Rest.Configuration;
 using LanroLia.Common.Log;

@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.OpenApi.Models;
-using LanroLia.Common.ComponentModel.Attributes;
 using LanroLia.Common.Data.Model.Mapper;
 using LanroLia.Common.InterfaceProvider.Rest;
 using LanroLia.Common.InterfaceProvider.Rest.Components;

@@ -61,7 +61,7 @@ namespace LanroLia.Common.InterfaceProvider.Rest.Extensions
         /// Registers a data service, made for each request.
         /// </summary>
         public static IServiceCollection RegisterDataService<TService, TImplementation>(this IServiceCollection services)
-            where TService : class, IDataService
+            where TService : class
             where TImplementation : class, TService
         {
             return services.AddScoped<TService, TImplementation>();

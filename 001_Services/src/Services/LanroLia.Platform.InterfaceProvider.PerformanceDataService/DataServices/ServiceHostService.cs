@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using Microsoft.Extensions.DependencyInjection;
 using LanroLia.Common;
 using LanroLia.Common.Command;
 using LanroLia.Common.DTO.Appliance;
@@ -22,7 +23,7 @@ namespace LanroLia.Platform.InterfaceProvider.PerformanceDataService.DataService
         private readonly ILogService _logService;
         private readonly IPlatformApplianceManagementService _managementService;
         private readonly PerformanceDataProviderComponent _adapter;
-        private Common.Data.Model.Mapper.IModelsMapper Mapper => _adapter.ModelsMapper;
+        private LanroLia.Common.Data.Model.Mapper.IModelsMapper Mapper => _adapter.ModelsMapper;
 
         private readonly NLog.ILogger _logger = PlatformLogManager.GetDefaultLogger();
 
