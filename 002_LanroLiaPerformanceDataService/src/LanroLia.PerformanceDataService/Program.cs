@@ -1,6 +1,7 @@
 using LanroLia.Common.Authentication.Identity;
 using LanroLia.Common.Authentication.Identity.Stores;
 using LanroLia.Common.Configuration;
+using LanroLia.Common.Log;
 using LanroLia.Common.Security;
 using LanroLia.Core;
 using LanroLia.Core.WindowsService;
@@ -67,6 +68,7 @@ namespace LanroLia.PerformanceDataService
 
         private static void InitializeLog()
         {
+            PlatformLogManager.Initialize(GetLogFolder(), LogFileName);
         }
 
         private static void ConfigureSensitiveDataLogging(params string[] targetNames)
