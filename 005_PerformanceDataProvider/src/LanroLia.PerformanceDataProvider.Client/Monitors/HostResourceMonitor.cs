@@ -99,7 +99,7 @@ public sealed class HostResourceMonitor
             .ToList();
 
         int columnIndex = 0;
-        var dataIndexes = new Dictionary<int, int>();
+        var dataIndexes = new Dictionary<(int, string, string), int>();
 
         var dto = new DtoNodePerformance
         {
@@ -129,7 +129,7 @@ public sealed class HostResourceMonitor
                 }
             });
 
-            dataIndexes.Add(counter.Id, columnIndex++);
+            dataIndexes.Add(counterGroup.Key, columnIndex++);
         }
 
         // Data rows
@@ -144,7 +144,7 @@ public sealed class HostResourceMonitor
 
             foreach (var counter in rowGroup)
             {
-                var idx = dataIndexes[counter.CounterId];
+                var idx = dataIndexes[(counter.CounterId, counter.CounterInstance, counter.HostName)];
                 row.Data[idx] = counter.IsEmpty ? null : counter.Value;
             }
 

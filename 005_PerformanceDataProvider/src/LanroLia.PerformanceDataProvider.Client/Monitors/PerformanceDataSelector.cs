@@ -14,7 +14,7 @@ internal sealed class PerformanceDataSelector<T>
     where T : DtoMetricBase
 {
     private readonly IEnumerable<T> _rawMetrics;
-    private readonly string _counterInstance;
+    private string _counterInstance;
     private readonly CounterBase<T>[] _counters;
     private readonly Func<T, string> _hostSelector;
     private readonly Func<T, string>? _tagSelector;
@@ -73,6 +73,7 @@ internal sealed class PerformanceDataSelector<T>
 
             foreach (var hostTagDataGroup in hostDataGroup.GroupBy(_tagSelector!).Where(i => i.Any()))
             {
+                _counterInstance = hostTagDataGroup.Key;
                 ProcessRawDataByCounters(hostDataGroup.Key, hostTagDataGroup, counterData);
             }
 

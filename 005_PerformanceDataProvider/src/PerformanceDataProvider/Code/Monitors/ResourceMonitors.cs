@@ -4,7 +4,6 @@ using LanroLia.Platform.Plugin.PerformanceDataProvider.Utils;
 using LanroLia.Performance.Client.DTO;
 using LanroLia.PerformanceManagement;
 using LanroLia.PerformanceManagement.CountersStore;
-using LanroLia.PerformanceManagement.Exceptions;
 using LanroLia.PerformanceManagement.ResourceMonitor;
 using LanroLia.Utils.Extensions;
 
