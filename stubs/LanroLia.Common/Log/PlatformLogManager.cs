@@ -42,15 +42,4 @@ namespace LanroLia.Common.Log
             return s_outputDirectory;
         }
     }
-
-    public static class LoggerExtensions
-    {
-        /// <summary>
-        /// Logs an error with its exception; the title, when given, is the message.
-        /// </summary>
-        public static void LogError(this ILogger logger, Exception exception, string title = null)
-        {
-            logger?.Error(exception, title ?? exception?.Message);
-        }
-    }
 }
