@@ -11,9 +11,11 @@ namespace LanroLia.PerformanceManagement.ResourceMonitor
         {
         }
 
+        protected override System.Collections.Generic.List<string> GetPerformanceCounters() => throw new System.NotImplementedException();
+
         public void Initialize(IConfigurationRoot configurationRoot)
         {
-            base.Initialize(configurationRoot);
+            Initialize(configurationRoot, null, null, null);
         }
     }
 }

@@ -450,7 +450,7 @@ namespace LanroLia.PerformanceManagement.ResourceMonitor
       if ( string.IsNullOrEmpty( strSamplingRange ) )
         return false;
 
-      if (Enum.TryParse( strSamplingRange, true, out samplingRange))
+      if (Enum.TryParse( strSamplingRange.Replace( "Enum", "" ), true, out samplingRange) && Enum.IsDefined( samplingRange ))
         return true;
 
       switch ( strSamplingRange.ToLower() )
@@ -466,7 +466,7 @@ namespace LanroLia.PerformanceManagement.ResourceMonitor
           break;
       }
 
-      if ( samplingRange != EDataSamplingRange.SamplingNone )
+      if ( Enum.IsDefined( samplingRange ) )
         return true;
 
       // Check is it digital

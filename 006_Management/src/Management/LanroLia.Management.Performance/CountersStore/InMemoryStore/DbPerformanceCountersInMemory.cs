@@ -77,7 +77,7 @@ namespace LanroLia.PerformanceManagement.CountersStore.InMemoryStore
             data.Open();
             long entriesAdded = 0;
 
-            while (!data.IsEof())
+            while (data.ReadNext() != null)
             {
                 var logEntry = data.Current;
                 var counterId = _dbContext.CountersInfo.RegisterCounter(logEntry.CounterName);
@@ -85,9 +85,6 @@ namespace LanroLia.PerformanceManagement.CountersStore.InMemoryStore
                 {
                     entriesAdded++;
                 }
-
-                // Iterating to the next bulk of counters, that is for a different time stamp
-                data.ReadNext();
             }
             data.Close();
 

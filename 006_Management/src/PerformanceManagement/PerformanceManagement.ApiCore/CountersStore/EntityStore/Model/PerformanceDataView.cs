@@ -88,7 +88,7 @@ namespace LanroLia.PerformanceManagement.CountersStore.EntityStore.Model
                                 where s.Collector.Name == _collectorName &&
                                       s.Host.DnsHostName == _hostName &&
                                       s.TimeStampUtc >= fromUtc &&
-                                      s.TimeStampUtc <= toUtc &&
+                                      (toUtc == default || s.TimeStampUtc <= toUtc) &&
                                       (counterIds).Contains(s.Counter.Id)
                                 select s).
                             OrderBy(s => s.TimeStampUtc);
