@@ -1,0 +1,76 @@
+using System;
+using System.Linq;
+using LanroLia.PerformanceManagement.CountersStore;
+using Xunit;
+
+namespace LanroLia.PerformanceManagement.Tests
+{
+    public class SamplingTests
+    {
+        private static readonly DateTime From = new DateTime(2026, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+
+        private static PerformanceCounterEntry Entry(DateTime time, double value, string host = "host1", bool empty = false) =>
+            new PerformanceCounterEntry { CounterId = 7, CounterInstance = "_total", TimeStampUtc = time, Value = value, HostName = host, IsEmpty = empty };
+
+        private static DateTime Add(EDataSamplingRange range, int count) => range switch
+        {
+            EDataSamplingRange.SamplingSecond => From.AddSeconds(count),
+            EDataSamplingRange.SamplingMinute => From.AddMinutes(count),
+            EDataSamplingRange.SamplingHour => From.AddHours(count),
+            EDataSamplingRange.SamplingDay => From.AddDays(count),
+            _ => From.AddMonths(count)
+        };
+
+        [Theory]
+        [InlineData(EDataSamplingRange.SamplingSecond, 10)]
+        [InlineData(EDataSamplingRange.SamplingMinute, 5)]
+        [InlineData(EDataSamplingRange.SamplingHour, 2)]
+        [InlineData(EDataSamplingRange.SamplingDay, 1)]
+        [InlineData(EDataSamplingRange.SamplingMonth, 3)]
+        public void DataIsSampledIntoRangesOfTheFactor(EDataSamplingRange range, int factor)
+        {
+            var firstEnd = Add(range, factor);
+            var data = new[] { Entry(From, 2), Entry(From.AddTicks((firstEnd - From).Ticks / 2), 4) };
+
+            var samples = new PerformanceDataSampler(range, factor).DoSamplingData(From, Add(range, 2 * factor), "node", data).ToList();
+
+            Assert.Equal(3, samples.Count);
+            Assert.Equal((From, 3.0, false, "node"), (samples[0].TimeStampUtc, samples[0].Value, samples[0].IsEmpty, samples[0].HostName));
+            Assert.Equal((firstEnd, true), (samples[1].TimeStampUtc, samples[1].IsEmpty));
+        }
+
+        [Theory]
+        [InlineData(false, 6.0)]
+        [InlineData(true, 3.0)]
+        public void HostsAreGroupedIntoOneSeriesBySumOrAverage(bool average, double expected)
+        {
+            var hosts = new[] { new[] { Entry(From, 2, "host1") }, new[] { Entry(From, 4, "host2") }, new[] { Entry(From, 100, "host3", empty: true) }, null };
+
+            var sample = Assert.Single(new PerformanceDataSampler(useAverageGroupFunc: average).DoGroupSampledData(hosts));
+
+            Assert.Equal((expected, false, (string)null), (sample.Value, sample.IsEmpty, sample.HostName));
+        }
+
+        [Fact]
+        public void OnlyEmptySamplesGroupIntoAnEmptySample()
+        {
+            var sample = Assert.Single(new PerformanceDataSampler().DoGroupSampledData(new[] { new[] { Entry(From, 5, empty: true) } }));
+
+            Assert.Equal((0.0, true), (sample.Value, sample.IsEmpty));
+            Assert.Empty(new PerformanceDataSampler().DoGroupSampledData(new PerformanceCounterEntry[][] { null }));
+        }
+
+        [Theory]
+        [InlineData(EDataSamplingRange.SamplingMinute, 0, 0)]
+        [InlineData(EDataSamplingRange.SamplingMinute, 60, 0)]
+        [InlineData(EDataSamplingRange.SamplingMinute, 0, 2 * 86400)]
+        [InlineData(EDataSamplingRange.SamplingSecond, 0, 7200)]
+        [InlineData(EDataSamplingRange.SamplingNone, 0, 60)]
+        public void SamplingRefusesAnEmptyOrReversedRangeTooManySamplesAndNoSampling(EDataSamplingRange range, int fromSeconds, int toSeconds)
+        {
+            var sampler = new PerformanceDataSampler(range);
+
+            Assert.ThrowsAny<ArgumentException>(() => sampler.DoSamplingData(From.AddSeconds(fromSeconds), From.AddSeconds(toSeconds), "node", new[] { Entry(From, 1) }));
+        }
+    }
+}
