@@ -7,17 +7,17 @@ using System.Linq;
 namespace WinRM.PowershellClient
 {
     /// <summary>
-    /// The shares of this machine (share name to local folder) and the users allowed to write to them
+    /// The shares of this machine (share name to local folder and the user given access) and its local users
     /// </summary>
     public static class LocalShares
     {
-        private static readonly ConcurrentDictionary<string, string> _shares = new ConcurrentDictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        private static readonly ConcurrentDictionary<string, (string Folder, string User)> _shares = new ConcurrentDictionary<string, (string, string)>(StringComparer.OrdinalIgnoreCase);
         private static readonly ConcurrentDictionary<string, string> _users = new ConcurrentDictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
-        public static void Share(string shareName, string localPath)
+        public static void Share(string folderPath, string shareName, string userName)
         {
-            Directory.CreateDirectory(localPath);
-            _shares[shareName] = localPath;
+            Directory.CreateDirectory(folderPath);
+            _shares[shareName] = (folderPath, userName);
         }
 
         public static void AddUser(string login, string password)
@@ -30,12 +30,12 @@ namespace WinRM.PowershellClient
         /// </summary>
         internal static string Resolve(string uncPath, string login, string password)
         {
-            if (login == null || !_users.TryGetValue(login, out var pwd) || pwd != password)
-                throw new UnauthorizedAccessException($"Access is denied to '{uncPath}' for user '{login}'");
             var parts = uncPath.Split(new[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries);
-            if (parts.Length < 2 || !_shares.TryGetValue(parts[1], out var root))
+            if (parts.Length < 2 || !_shares.TryGetValue(parts[1], out var share))
                 throw new DirectoryNotFoundException($"The network path '{uncPath}' was not found");
-            return Path.Combine(new[] { root }.Concat(parts.Skip(2)).ToArray());
+            if (login == null || !string.Equals(login, share.User, StringComparison.OrdinalIgnoreCase) || !_users.TryGetValue(login, out var pwd) || pwd != password)
+                throw new UnauthorizedAccessException($"Access is denied to '{uncPath}' for user '{login}'");
+            return Path.Combine(new[] { share.Folder }.Concat(parts.Skip(2)).ToArray());
         }
     }
 }

@@ -81,29 +81,92 @@ namespace LanroLia.PerformanceManagement
 
         #region Remote hosts
 
+        private readonly System.Collections.Concurrent.ConcurrentDictionary<string, PerformanceLogHostEndpoint> _endpoints =
+            new System.Collections.Concurrent.ConcurrentDictionary<string, PerformanceLogHostEndpoint>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>
+        /// Installs the collector set on the host and registers it with the log storage, the counters store and the log updater.
+        /// </summary>
         public DataCollectorSet BindPerformanceCollector(DataCollectorSet collectorSet, string hostName, string hostDomain, AuthenticationData hostAuthData)
         {
-            throw new NotImplementedException();
+            var endpoint = new PerformanceLogHostEndpoint(hostName, hostDomain, hostAuthData, true);
+            if (endpoint.InstallCollectorSet(collectorSet.ToXmlString(), collectorSet.Name) == null)
+            {
+                _logger.Error($"Data collector set [Name:'{collectorSet.Name}'] is not installed on the host [Name:'{hostName}']");
+            }
+
+            var log = _logStorage.RegisterPerformanceCollector(hostName, collectorSet);
+            _countersStore.RegisterPerformanceCollector(hostName, collectorSet);
+            var collectFromUtc = _countersStore.GetLastUpdateDate(hostName, collectorSet.Name);
+            foreach (var collector in collectorSet.Collectors.OfType<Configuration.Counters.PerformanceCounterDataCollector>())
+            {
+                _logsUpdater.RegisterPerformanceCollector(collector, endpoint, log, collectFromUtc);
+            }
+
+            _endpoints[hostName + '\\' + collectorSet.Name] = endpoint;
+            return collectorSet;
         }
 
+        /// <summary>
+        /// Stops and deletes the collector set on the host, removes its logs there and its stored counters here.
+        /// </summary>
         public void UnbindPerformanceCollector(string collectorSetName, string hostName, string hostDomain, AuthenticationData hostAuthData)
         {
-            throw new NotImplementedException();
+            _endpoints.TryRemove(hostName + '\\' + collectorSetName, out var endpoint);
+            _logsUpdater.UnregisterDataCollector(hostName, collectorSetName);
+            using (endpoint ??= new PerformanceLogHostEndpoint(hostName, hostDomain, hostAuthData, false))
+            {
+                endpoint.StopDataCollecting(collectorSetName);
+                endpoint.DeleteCollectorSet(collectorSetName);
+                endpoint.RemoveRemoteEventTask();
+                endpoint.RemovePerformanceLogs(collectorSetName);
+            }
+            _countersStore.RemoveHostCounters(hostName, collectorSetName);
         }
 
+        /// <summary>
+        /// Reinstalls the collector set when the host lacks it or its counters differ; otherwise restarts it when asked.
+        /// </summary>
         public void CheckCollectorSet(DataCollectorSet collectorSet, string hostName, string hostDomain, AuthenticationData hostAuthData, bool needRestart)
         {
-            throw new NotImplementedException();
+            if (!_endpoints.TryGetValue(hostName + '\\' + collectorSet.Name, out var endpoint))
+            {
+                endpoint = new PerformanceLogHostEndpoint(hostName, hostDomain, hostAuthData, false);
+            }
+
+            var installed = endpoint.GetCollectorSetInfo(collectorSet.Name);
+            if (installed?.Counters == null || !installed.Counters.ToHashSet(StringComparer.OrdinalIgnoreCase).SetEquals(collectorSet.GetPerformanceCountersList()))
+            {
+                _logger.Warn($"Reinstalling data collector set [Name:'{collectorSet.Name}'] on the host [Name:'{hostName}']");
+                endpoint.Connect(true);
+                endpoint.InstallCollectorSet(collectorSet.ToXmlString(), collectorSet.Name);
+            }
+            else if (needRestart)
+            {
+                endpoint.RestartDataCollecting(collectorSet.Name);
+            }
         }
 
+        /// <summary>
+        /// Resumes (true) or suspends (false) fetching the host's logs.
+        /// </summary>
         public void SetNodeWatchingData(string hostName, bool state)
         {
-            throw new NotImplementedException();
+            if (state)
+                _logsUpdater.StartNodeWatchingData(hostName);
+            else
+                _logsUpdater.StopNodeWatchingData(hostName);
         }
 
+        /// <summary>
+        /// Stops the log updater and disconnects the stores.
+        /// </summary>
         public void StopLogman()
         {
-            throw new NotImplementedException();
+            _logsUpdater?.Stop();
+            _countersStore?.Disconnect();
+            _logStorage?.Disconnect();
+            _endpoints.Clear();
         }
 
         /// <summary>
@@ -131,7 +194,8 @@ namespace LanroLia.PerformanceManagement
             /// </summary>
             public void Configure(string storageRootPath, string shareName, AuthenticationData shareUser)
             {
-                throw new NotImplementedException();
+                _addUserAction?.Invoke(shareUser.Login, shareUser.Password);
+                _shareAction?.Invoke(storageRootPath, shareName, shareUser.Login);
             }
         }
 
