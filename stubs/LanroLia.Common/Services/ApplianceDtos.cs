@@ -41,7 +41,5 @@ namespace LanroLia.Common.DTO.Appliance
         public string IpAddress { get; set; }
 
         public string OsDescription { get; set; }
-
-        public string ServiceVersion { get; set; }
     }
 }

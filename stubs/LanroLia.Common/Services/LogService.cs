@@ -37,7 +37,7 @@ namespace LanroLia.Common.Services
             {
                 foreach (var dir in settings.SourceDirectories)
                     foreach (var file in Directory.GetFiles(dir, "*", SearchOption.AllDirectories))
-                        AddFile(zip, file, Path.Combine(Path.GetFileName(dir.TrimEnd('/', '\\')), Path.GetRelativePath(dir, file)));
+                        AddFile(zip, file, Path.GetRelativePath(dir, file));
 
                 foreach (var file in settings.SourceFiles)
                     AddFile(zip, file, Path.GetFileName(file));

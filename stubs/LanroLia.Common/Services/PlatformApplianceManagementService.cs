@@ -3,7 +3,6 @@ using System;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Runtime.InteropServices;
 using LanroLia.Common.DTO.Appliance;
 using LanroLia.Common.Log;
@@ -37,13 +36,11 @@ namespace LanroLia.Common.Services
         /// <inheritdoc />
         public DtoServiceHostSettings GetServiceHostSettings()
         {
-            var assembly = Assembly.GetEntryAssembly();
             return new DtoServiceHostSettings
             {
                 HostName = Environment.MachineName,
                 IpAddress = CurrentNetworkSettings.IpAddress,
-                OsDescription = RuntimeInformation.OSDescription,
-                ServiceVersion = assembly?.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion ?? assembly?.GetName().Version?.ToString()
+                OsDescription = RuntimeInformation.OSDescription
             };
         }
 

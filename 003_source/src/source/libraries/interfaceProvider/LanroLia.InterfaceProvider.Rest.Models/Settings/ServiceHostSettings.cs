@@ -26,11 +26,5 @@ namespace LanroLia.Platform.InterfaceProvider.PerformanceDataService.Models
         /// </summary>
         [DataMember(Name = "osDescription")]
         public String OsDescription { get; set; }
-
-        /// <summary>
-        /// Version of the service.
-        /// </summary>
-        [DataMember(Name = "serviceVersion")]
-        public String ServiceVersion { get; set; }
     }
 }
