@@ -21,7 +21,6 @@ namespace LanroLia.Common.Log
         public static void Initialize(string folder, string fileName)
         {
             s_outputDirectory = folder;
-            Directory.CreateDirectory(folder);
             var config = new LoggingConfiguration();
             var file = new FileTarget("file")
             {

@@ -11,6 +11,7 @@ using LanroLia.Common.InterfaceProvider.Rest.Configuration;
 using LanroLia.Common.Security;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 
 namespace LanroLia.Common.InterfaceProvider.Rest
 {
@@ -20,7 +21,7 @@ namespace LanroLia.Common.InterfaceProvider.Rest
     public abstract class InterfaceProviderRest : PlatformComponent
     {
         protected IPlatform _platform;
-        private IWebHost _webHost;
+        private IHost _webHost;
 
         protected InterfaceProviderRest(ComponentInfo info) : base(info)
         {
@@ -49,14 +50,15 @@ namespace LanroLia.Common.InterfaceProvider.Rest
             var ip = GetCurrentIp();
             var certificate = CreateCertificate(platform.Services.GetService<SSLCertificateParameters>() ?? new SSLCertificateParameters(), ip);
 
-            var builder = new WebHostBuilder()
-                .UseContentRoot(settings.LocalPath)
-                .UseKestrel(options =>
-                {
-                    options.Listen(ip, settings.API_port);
-                    options.Listen(ip, settings.API_SSL_port, listen => listen.UseHttps(certificate));
-                });
-            _webHost = ConfigureAspCore(builder, settings).Build();
+            _webHost = new HostBuilder()
+                .ConfigureWebHost(webHost => ConfigureAspCore(webHost
+                    .UseContentRoot(settings.LocalPath)
+                    .UseKestrel(options =>
+                    {
+                        options.Listen(ip, settings.API_port);
+                        options.Listen(ip, settings.API_SSL_port, listen => listen.UseHttps(certificate));
+                    }), settings))
+                .Build();
             _webHost.StartAsync().GetAwaiter().GetResult();
             Logger?.Info($"REST interface listens on http://{ip}:{settings.API_port} and https://{ip}:{settings.API_SSL_port}");
             return true;
