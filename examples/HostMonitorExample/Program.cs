@@ -36,15 +36,17 @@ var monitor = new HostResourceMonitor();
 monitor.Initialize(settings);
 var hostAdmin = new AuthenticationData("administrator", "Host#2026");
 monitor.RegisterHost("host1", "example.local", hostAdmin);
-Console.WriteLine($"host1 holds the collector sets: {string.Join(", ", RemoteHost.Get("host1").CollectorSets)}");
+Console.WriteLine($"host1 holds the collector sets: {string.Join("; ", RemoteHost.Get("host1").CollectorSets.Select(s => $"{s.Key} ({string.Join(", ", s.Value)})"))}");
 
 // host1's collector set writes its CSV log: two rows of the two counters.
 var start = DateTime.UtcNow.AddMinutes(-2);
 start = start.AddTicks(-(start.Ticks % TimeSpan.TicksPerSecond));
 var rows = new[] { (start, 12.5, 2048.0), (start.AddMinutes(1), 37.25, 1536.0) };
-File.WriteAllLines(Path.Combine(RemoteHost.Get("host1").LogsFolder, "lanrolia.perf_000001.csv"),
+var log = Path.Combine(RemoteHost.Get("host1").LogsFolder, "lanrolia.perf_000001.csv");
+File.WriteAllLines(log,
     new[] { "\"(PDH-CSV 4.0) (Coordinated Universal Time)(0)\"," + string.Join(",", counters.Select(c => $"\"\\\\HOST1{c}\"")) }
     .Concat(rows.Select(r => string.Format(CultureInfo.InvariantCulture, "\"{0:MM/dd/yyyy HH:mm:ss.fff}\",\"{1}\",\"{2}\"", r.Item1, r.Item2, r.Item3))));
+File.SetLastWriteTimeUtc(log, DateTime.UtcNow); // the file system's clock is coarser than the updater's
 
 List<ResourceEndpointData> data = null;
 for (var i = 0; i < 60 && data?.Sum(d => d.PerformanceSamples.Count()) != 4; i++)
@@ -61,4 +63,4 @@ foreach (var sample in data.SelectMany(d => d.PerformanceSamples.Select(s => (d.
 
 monitor.UnregisterHost("host1", "example.local", hostAdmin);
 monitor.Stop();
-Console.WriteLine($"host1 unregistered; its collector sets: {string.Join(", ", RemoteHost.Get("host1").CollectorSets)}");
+Console.WriteLine($"host1 unregistered; collector sets left on it: {RemoteHost.Get("host1").CollectorSets.Count}");

@@ -46,11 +46,11 @@ namespace WinRM.PowershellClient
         public string LogsFolder => Path.Combine(Root ?? throw new InvalidOperationException("The folder of the remote hosts is not set"), Name);
 
         /// <summary>
-        /// Names of the data collector sets installed on the host
+        /// The data collector sets installed on the host and their counters
         /// </summary>
-        public IEnumerable<string> CollectorSets
+        public IDictionary<string, List<string>> CollectorSets
         {
-            get { lock (this) return _sets.Keys.ToList(); }
+            get { lock (this) return _sets.ToDictionary(s => s.Key, s => s.Value.Counters.ToList()); }
         }
 
         internal void Upload(string content, string folderExpression, string fileName)

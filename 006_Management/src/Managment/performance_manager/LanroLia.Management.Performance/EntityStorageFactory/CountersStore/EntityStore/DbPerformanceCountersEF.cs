@@ -172,7 +172,7 @@ namespace LanroLia.PerformanceManagement.CountersStore.EntityStore
                 {
                     lock (dbCtx.AcquireLock)
                     {
-                        var host = dbCtx.Hosts.AsNoTracking().FirstOrDefault(x => x.DnsHostName.ToLowerInvariant() == (hostName.ToLowerInvariant()));
+                        var host = dbCtx.Hosts.AsNoTracking().FirstOrDefault(x => x.DnsHostName.ToLower() == (hostName.ToLowerInvariant()));
                         var collector = dbCtx.Collectors.AsNoTracking().FirstOrDefault(c => c.Name == (performanceCollectorName.ToLowerInvariant()));
                         if(host==null)
                         {
