@@ -56,7 +56,7 @@ for (var i = 0; i < 60 && data?.Sum(d => d.PerformanceSamples.Count()) != 4; i++
 }
 
 var registry = Logman.Instance.GetPerformanceCountersRegistry();
-foreach (var sample in data.SelectMany(d => d.PerformanceSamples.Select(s => (d.ProviderName, s))).OrderBy(x => x.s.TimeStampUtc).ThenBy(x => x.s.CounterName))
+foreach (var sample in data.SelectMany(d => d.PerformanceSamples.Select(s => (d.ProviderName, s))).OrderBy(x => x.s.TimeStampUtc))
 {
     Console.WriteLine($"{sample.ProviderName} {sample.s.TimeStampUtc:yyyy-MM-dd HH:mm:ss} {registry.GetPerformanceCounterName(sample.s.CounterId)} = {sample.s.Value.ToString(CultureInfo.InvariantCulture)}");
 }
@@ -64,3 +64,7 @@ foreach (var sample in data.SelectMany(d => d.PerformanceSamples.Select(s => (d.
 monitor.UnregisterHost("host1", "example.local", hostAdmin);
 monitor.Stop();
 Console.WriteLine($"host1 unregistered; collector sets left on it: {RemoteHost.Get("host1").CollectorSets.Count}");
+if (args.Length == 0)
+{
+    Directory.Delete(work, true);
+}
