@@ -40,6 +40,7 @@ namespace LanroLia.PerformanceDataService.Tests
         [InlineData("restart", HttpStatusCode.OK)]
         [InlineData("restartService", HttpStatusCode.OK)]
         [InlineData(9, HttpStatusCode.BadRequest)]
+        [InlineData("hibernate", HttpStatusCode.BadRequest)]
         public async Task SetPowerState_AnswersOkForKnownActions_400Otherwise(object powerAction, HttpStatusCode status)
         {
             Assert.Equal(status, (await SendAsync("PUT", "/setPowerState", new { powerAction })).StatusCode);

@@ -1,6 +1,7 @@
 // Stand-in for the LanroLia platform framework: startup of the REST web host (services, MVC, Swagger, CORS, sign-in, static files).
 using System;
 using System.IO;
+using System.Linq;
 using LanroLia.Common.Authentication;
 using LanroLia.Common.Data.Model.Mapper;
 using LanroLia.Common.Data.Model.Platform;
@@ -10,6 +11,9 @@ using LanroLia.Common.InterfaceProvider.Rest.DataServices;
 using LanroLia.Common.Log;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Filters;
+using Microsoft.AspNetCore.Mvc.ModelBinding;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.FileProviders;
@@ -80,6 +84,7 @@ namespace LanroLia.Common.InterfaceProvider.Rest
             }
 
             AddMvcService(services);
+            services.Configure<MvcOptions>(o => o.Filters.Add(new UnreadableBodyFilter()));
             services.AddSwaggerGen(options =>
             {
                 SwaggerDefineDoc(options);
@@ -140,6 +145,26 @@ namespace LanroLia.Common.InterfaceProvider.Rest
             app.UseSwagger();
             app.UseSwaggerUI(o => o.SwaggerEndpoint(_settings.Swagger.EndPointPath, _settings.Swagger.EndpointDescription));
             app.UseMvc();
+        }
+
+        /// <summary>
+        /// Answers 400 to a request whose body could not be read into the action's model.
+        /// </summary>
+        private sealed class UnreadableBodyFilter : IActionFilter
+        {
+            public void OnActionExecuting(ActionExecutingContext context)
+            {
+                if (!context.ModelState.IsValid && context.ActionDescriptor.Parameters.Any(p =>
+                        p.BindingInfo?.BindingSource == BindingSource.Body && !context.ActionArguments.ContainsKey(p.Name)))
+                {
+                    var message = context.ModelState.Values.SelectMany(v => v.Errors).Select(e => e.ErrorMessage).FirstOrDefault();
+                    context.Result = new BadRequestObjectResult(new ErrorModel { Code = 400, Message = message });
+                }
+            }
+
+            public void OnActionExecuted(ActionExecutedContext context)
+            {
+            }
         }
     }
 }
