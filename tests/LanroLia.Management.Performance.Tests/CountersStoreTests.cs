@@ -6,7 +6,6 @@ using LanroLia.PerformanceManagement.CountersStore;
 using LanroLia.PerformanceManagement.CountersStore.EntityStore;
 using LanroLia.PerformanceManagement.CountersStore.InMemoryStore;
 using LanroLia.PerformanceManagement.Extensions;
-using LanroLia.PerformanceManagement.LogsManagement;
 using LanroLia.PerformanceManagement.LogsManagement.Store;
 using LanroLia.Utils;
 using Xunit;

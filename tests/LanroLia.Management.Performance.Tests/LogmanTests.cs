@@ -25,20 +25,27 @@ namespace LanroLia.PerformanceManagement.Tests
                 ["PerformanceManagement:CountersStore"] = "Sqlite",
                 ["PerformanceManagement:CountersStoreConnectionString"] = connection
             }).Build(), null);
-            Assert.True(Directory.Exists(Path.Combine(folder, "logs")));
+            try
+            {
+                Assert.True(Directory.Exists(Path.Combine(folder, "logs")));
 
-            var set = PerformanceConfiguration.CreateConfiguration("lanrolia.perf", PerfLogFiles.Counters).Build(null);
-            var store = new DbPerformanceCountersEF(connection);
-            store.RegisterPerformanceCollector("host1", set);
-            var time = PerfLogFiles.MinutesAgo(1);
-            var file = PerfLogFiles.WriteUpdateFile(folder, "host1", set.Name, (time, new[] { 5.5, 512 }));
-            store.BulkInsertCounters("host1", set.Name, new PerformanceLogFs("host1", set.Name, new PerformanceLogFs.CreationContext { StorageRootPath = folder })
-                .GetLogResourceData(new PerformanceLogUpdateFileResource(file)));
+                var set = PerformanceConfiguration.CreateConfiguration("lanrolia.perf", PerfLogFiles.Counters).Build(null);
+                var store = new DbPerformanceCountersEF(connection);
+                store.RegisterPerformanceCollector("host1", set);
+                var time = PerfLogFiles.MinutesAgo(1);
+                var file = PerfLogFiles.WriteUpdateFile(folder, "host1", set.Name, (time, new[] { 5.5, 512 }));
+                store.BulkInsertCounters("host1", set.Name, new PerformanceLogFs("host1", set.Name, new PerformanceLogFs.CreationContext { StorageRootPath = folder })
+                    .GetLogResourceData(new PerformanceLogUpdateFileResource(file)));
 
-            var dto = Logman.Instance.OpenMonitor("host1", set).GetSamples().ToDto("host1");
+                var dto = Logman.Instance.OpenMonitor("host1", set).GetSamples().ToDto("host1");
 
-            Assert.Equal(new[] { @"\memory\available mbytes", @"\processor\% processor time" }, dto.DataHeader.Select(h => h.Name).OrderBy(n => n));
-            Assert.Equal(new double?[] { 5.5, 512 }, Assert.Single(dto.Data).Data.OrderBy(v => v));
+                Assert.Equal(new[] { @"\memory\available mbytes", @"\processor\% processor time" }, dto.DataHeader.Select(h => h.Name).OrderBy(n => n));
+                Assert.Equal(new double?[] { 5.5, 512 }, Assert.Single(dto.Data).Data.OrderBy(v => v));
+            }
+            finally
+            {
+                Logman.Instance.StopLogman();
+            }
         }
     }
 }

@@ -129,10 +129,9 @@ namespace LanroLia.PerformanceManagement
         /// </summary>
         public void CheckCollectorSet(DataCollectorSet collectorSet, string hostName, string hostDomain, AuthenticationData hostAuthData, bool needRestart)
         {
-            if (!_endpoints.TryGetValue(hostName + '\\' + collectorSet.Name, out var endpoint))
-            {
-                endpoint = new PerformanceLogHostEndpoint(hostName, hostDomain, hostAuthData, false);
-            }
+            var bound = _endpoints.TryGetValue(hostName + '\\' + collectorSet.Name, out var endpoint);
+            using var created = bound ? null : new PerformanceLogHostEndpoint(hostName, hostDomain, hostAuthData, false);
+            endpoint ??= created;
 
             var installed = endpoint.GetCollectorSetInfo(collectorSet.Name);
             if (installed?.Counters == null || !installed.Counters.ToHashSet(StringComparer.OrdinalIgnoreCase).SetEquals(collectorSet.GetPerformanceCountersList()))
@@ -166,6 +165,10 @@ namespace LanroLia.PerformanceManagement
             _logsUpdater?.Stop();
             _countersStore?.Disconnect();
             _logStorage?.Disconnect();
+            foreach (var endpoint in _endpoints.Values)
+            {
+                endpoint.Dispose();
+            }
             _endpoints.Clear();
         }
 

@@ -1,6 +1,5 @@
 // Stand-in for the LanroLia platform framework: data services of the REST host and their registration in DI.
 using System;
-using LanroLia.Common.InterfaceProvider.Rest.DataServices;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace LanroLia.Common.InterfaceProvider.Rest.DataServices

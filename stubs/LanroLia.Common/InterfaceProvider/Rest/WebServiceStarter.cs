@@ -5,7 +5,6 @@ using System.Linq;
 using LanroLia.Common.Authentication;
 using LanroLia.Common.Data.Model.Mapper;
 using LanroLia.Common.Data.Model.Platform;
-using LanroLia.Common.InterfaceProvider.Rest.Components;
 using LanroLia.Common.InterfaceProvider.Rest.Configuration;
 using LanroLia.Common.InterfaceProvider.Rest.DataServices;
 using LanroLia.Common.Log;
