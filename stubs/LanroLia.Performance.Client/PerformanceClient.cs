@@ -12,6 +12,7 @@ namespace LanroLia.Performance.Client
     /// <summary>
     /// Metric store client over a folder holding the file <c>&lt;table&gt;.json</c> of each table:
     /// one JSON record a line, as Telegraf's json serializer writes it (name, tags, fields, timestamp in unix seconds).
+    /// Of the cpu records only the totals (tag cpu = cpu-total, or no cpu tag) are answered, not the per-core ones.
     /// </summary>
     public class PerformanceClient : IPerformanceClient
     {
@@ -59,7 +60,9 @@ namespace LanroLia.Performance.Client
 
                 var record = JObject.Parse(line);
                 var timestamp = (long)record["timestamp"];
-                if ((string)record["name"] == measurement && timestamp >= query.TimestampFrom && timestamp <= query.TimestampTo)
+                var cpu = (string)record["tags"]?["cpu"];
+                if ((string)record["name"] == measurement && timestamp >= query.TimestampFrom && timestamp <= query.TimestampTo
+                    && (measurement != "cpu" || cpu == null || cpu == "cpu-total"))
                     metrics.Add(record.ToObject<T>(Serializer));
             }
 

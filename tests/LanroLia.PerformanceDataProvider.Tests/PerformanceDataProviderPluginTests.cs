@@ -21,6 +21,7 @@ namespace LanroLia.PerformanceDataProvider.Tests
 
         // The shipped settings with the store folder in a temp directory: telegraf_10s has two points 10 s apart,
         // telegraf_1m four points 60 s apart, of two hosts; every value is 10 x host x disk x point (1-based).
+        // Beside each cpu total is a per-core record (cpu0, fully busy) that the answers must not count.
         private static PerformanceDataProviderPlugin StartPlugin()
         {
             var folder = Directory.CreateTempSubdirectory("metrics").FullName;
@@ -49,7 +50,8 @@ namespace LanroLia.PerformanceDataProvider.Tests
                 }
 
                 var v = 10 * k * i;
-                yield return Record("cpu", new { usage_idle = 100 - v });
+                yield return Record("cpu", new { usage_idle = 100 - v }, "cpu", "cpu-total");
+                yield return Record("cpu", new { usage_idle = 0 }, "cpu", "cpu0");
                 yield return Record("mem", new { total = 1000 * k, available = 1000 * k - v });
                 yield return Record("net", new { bytes_recv = v, bytes_sent = v }, "interface", "eth0");
                 for (var d = 1; d <= 2; d++)
