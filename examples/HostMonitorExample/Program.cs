@@ -38,15 +38,14 @@ var hostAdmin = new AuthenticationData("administrator", "Host#2026");
 monitor.RegisterHost("host1", "example.local", hostAdmin);
 Console.WriteLine($"host1 holds the collector sets: {string.Join("; ", RemoteHost.Get("host1").CollectorSets.Select(s => $"{s.Key} ({string.Join(", ", s.Value)})"))}");
 
-// host1's collector set writes its CSV log: two rows of the two counters.
-var start = DateTime.UtcNow.AddMinutes(-2);
+// host1's collector set writes its CSV log after the registration: two rows of the two counters, a second apart.
+var start = DateTime.UtcNow.AddSeconds(1);
 start = start.AddTicks(-(start.Ticks % TimeSpan.TicksPerSecond));
-var rows = new[] { (start, 12.5, 2048.0), (start.AddMinutes(1), 37.25, 1536.0) };
+var rows = new[] { (start, 12.5, 2048.0), (start.AddSeconds(1), 37.25, 1536.0) };
 var log = Path.Combine(RemoteHost.Get("host1").LogsFolder, "lanrolia.perf_000001.csv");
 File.WriteAllLines(log,
     new[] { "\"(PDH-CSV 4.0) (Coordinated Universal Time)(0)\"," + string.Join(",", counters.Select(c => $"\"\\\\HOST1{c}\"")) }
     .Concat(rows.Select(r => string.Format(CultureInfo.InvariantCulture, "\"{0:MM/dd/yyyy HH:mm:ss.fff}\",\"{1}\",\"{2}\"", r.Item1, r.Item2, r.Item3))));
-File.SetLastWriteTimeUtc(log, DateTime.UtcNow); // the file system's clock is coarser than the updater's
 
 List<ResourceEndpointData> data = null;
 for (var i = 0; i < 60 && data?.Sum(d => d.PerformanceSamples.Count()) != 4; i++)

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -99,13 +100,22 @@ namespace WinRM.PowershellClient
         private string Chunk(DateTime fromUtc, string logsRoot, string fileTemplate, string destination)
         {
             var uploaded = new List<string>();
-            foreach (var log in new DirectoryInfo(LocalPath(logsRoot)).GetFiles(fileTemplate + "*.csv").Where(f => f.LastWriteTimeUtc > fromUtc).OrderBy(f => f.LastWriteTimeUtc))
+            foreach (var log in new DirectoryInfo(LocalPath(logsRoot)).GetFiles(fileTemplate + "*.csv").OrderBy(f => f.LastWriteTimeUtc))
             {
-                var name = $"{Name}@{Path.GetFileNameWithoutExtension(log.Name)}#{log.CreationTimeUtc:yyyyMMddHHmmss}-{log.LastWriteTimeUtc:yyyyMMddHHmmss}.csv";
-                log.CopyTo(Path.Combine(destination, name), true);
+                var lines = File.ReadAllLines(log.FullName);
+                var rows = lines.Skip(1).Where(row => row.Length > 0 && RowTime(row) > fromUtc).ToList();
+                if (rows.Count == 0)
+                    continue;
+                var name = $"{Name}@{Path.GetFileNameWithoutExtension(log.Name)}#{RowTime(rows[0]):yyyyMMddHHmmss}-{RowTime(rows[^1]):yyyyMMddHHmmss}.csv";
+                File.WriteAllLines(Path.Combine(destination, name), lines.Take(1).Concat(rows));
                 uploaded.Add(name);
             }
             return JsonConvert.SerializeObject(new { UploadedFiles = string.Join(",", uploaded) });
+        }
+
+        private static DateTime RowTime(string row)
+        {
+            return DateTime.Parse(row.Split(',')[0].Trim('"'), CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal);
         }
 
         private void Logman(string verb, string name)

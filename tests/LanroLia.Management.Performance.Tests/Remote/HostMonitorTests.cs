@@ -56,14 +56,22 @@ namespace LanroLia.PerformanceManagement.Tests.Remote
         }
 
         /// <summary>
-        /// The host's collector set writes a CSV log with one row per time (stamped with the precise clock, not the file system's coarse one).
+        /// The host's collector set writes its CSV log with one row per time; written again with more rows, the log has them appended.
         /// </summary>
         private static void WriteHostLog(RemoteHost host, params (DateTime, double[])[] rows)
         {
             var name = PerfLogFiles.WriteUpdateFile(host.LogsFolder, host.Name, "set", rows);
-            var log = Path.Combine(host.LogsFolder, $"lanrolia.perf_{Guid.NewGuid():N}.csv");
-            File.Move(Path.Combine(host.LogsFolder, name), log);
-            File.SetLastWriteTimeUtc(log, DateTime.UtcNow);
+            File.Move(Path.Combine(host.LogsFolder, name), Path.Combine(host.LogsFolder, "lanrolia.perf_000001.csv"), true);
+        }
+
+        /// <summary>
+        /// Waits for the next whole second and answers it: the host hands over only the rows timed after the registration.
+        /// </summary>
+        private static DateTime NextSecond()
+        {
+            var time = PerfLogFiles.MinutesAgo(0).AddSeconds(1);
+            Thread.Sleep(time.AddMilliseconds(50) - DateTime.UtcNow);
+            return time;
         }
 
         private static double[] Values(List<ResourceEndpointData> data)
@@ -92,9 +100,12 @@ namespace LanroLia.PerformanceManagement.Tests.Remote
                 Assert.Equal(PerfLogFiles.Counters, host.CollectorSets["lanrolia.perf"]);
                 Assert.Throws<InvalidOperationException>(() => monitor.RegisterHost("host1", "test.local", Admin));
 
-                var time = PerfLogFiles.MinutesAgo(2);
+                var time = NextSecond();
                 WriteHostLog(host, (time, new[] { 12.5, 2048 }));
                 Assert.Equal(new[] { 12.5, 2048 }, WaitForValues(monitor, time, 2));
+
+                WriteHostLog(host, (time, new[] { 12.5, 2048 }), (time.AddSeconds(3), new[] { 25.0, 4096 }));
+                Assert.Equal(new[] { 12.5, 25, 2048, 4096 }, WaitForValues(monitor, time, 4));
             });
         }
 
@@ -105,11 +116,12 @@ namespace LanroLia.PerformanceManagement.Tests.Remote
         {
             WithHost(store, (monitor, host) =>
             {
-                var time = PerfLogFiles.MinutesAgo(3);
-                WriteHostLog(host, (time, new[] { 1.5, 100 }), (time.AddMinutes(1), new[] { 2.5, 200 }));
+                var time = NextSecond();
+                WriteHostLog(host, (time, new[] { 1.5, 100 }), (time.AddSeconds(1), new[] { 2.5, 200 }));
                 Assert.Equal(new[] { 1.5, 2.5, 100, 200 }, WaitForValues(monitor, time, 4));
 
-                Assert.Equal(new[] { 2.5, 200 }, Values(monitor.SelectData(PerfLogFiles.Counters, time.AddSeconds(30), DateTime.UtcNow)));
+                Assert.Equal(new[] { 2.5, 200 }, Values(monitor.SelectData(PerfLogFiles.Counters, time.AddSeconds(0.5), DateTime.UtcNow)));
+                Assert.Equal(new[] { 1.5, 100 }, Values(monitor.SelectData(PerfLogFiles.Counters, time, time.AddSeconds(0.5))));
                 Assert.Equal(new[] { 2.5, 200 }, Values(monitor.GetLastData(PerfLogFiles.Counters)));
             });
         }
@@ -120,7 +132,7 @@ namespace LanroLia.PerformanceManagement.Tests.Remote
             WithHost("InMemory", (monitor, host) =>
             {
                 monitor.UpdateNodeState("host1", false);
-                var time = PerfLogFiles.MinutesAgo(1);
+                var time = NextSecond();
                 WriteHostLog(host, (time, new[] { 3.5, 300 }));
                 Thread.Sleep(2500);
                 Assert.Empty(Values(monitor.SelectData(PerfLogFiles.Counters, time, DateTime.UtcNow)));
@@ -147,17 +159,19 @@ namespace LanroLia.PerformanceManagement.Tests.Remote
         public void UnregisterRemovesTheSetTheHostLogsAndTheStoredCounters()
         {
             var folder = PerfLogFiles.NewFolder();
-            var time = PerfLogFiles.MinutesAgo(1);
+            var time = default(DateTime);
             RemoteHost host = null;
             WithHost("Sqlite", (monitor, h) =>
             {
                 host = h;
+                time = NextSecond();
                 WriteHostLog(host, (time, new[] { 4.5, 400 }));
                 Assert.Equal(2, WaitForValues(monitor, time, 2).Length);
             }, folder);
 
             Assert.Empty(host.CollectorSets);
             Assert.Empty(Directory.GetFiles(host.LogsFolder));
+            Assert.Empty(Directory.GetFiles(Path.Combine(folder, "updates")));
             Assert.Empty(new DbPerformanceCountersEF($"Data Source={Path.Combine(folder, "perf.db")}")
                 .GetPerformanceDataProvider("host1", "lanrolia.perf").SelectPerformanceData(PerfLogFiles.LowerCounters, time.AddMinutes(-1), DateTime.UtcNow));
         }

@@ -37,8 +37,8 @@ namespace LanroLia.PerformanceManagement.LogsManagement.Updater
             Normal
         }
 
-        // The template for log file '={Host}#{Collector}#UPDATE@*.csv'
-        private const string LogFilesTemplate = "{0}#{1}#UPDATE@*.csv";
+        // The template for log file '={Host}@{Collector}*#*.csv'
+        private const string LogFilesTemplate = "{0}@{1}*#*.csv";
 
         // Defines htw default update timeframe in seconds
         private const int DefaultUpdateIntervalInSecond = 120;

@@ -218,11 +218,11 @@ namespace LanroLia.PerformanceManagement.CountersStore.InMemoryStore
             // If toUtc is empty - get data till now
             if (counterNames == null || counterNames.Count() <= 0)
             {
-                performanceData = _performanceData.Where(cnt => cnt.TimeStampUtc >= fromUtc);
+                performanceData = _performanceData.Where(cnt => cnt.TimeStampUtc >= fromUtc && (toUtc == default || cnt.TimeStampUtc <= toUtc));
             }
             else
             {
-                performanceData = _performanceData.Where(cnt => counterIds.Contains(cnt.CounterId) && cnt.TimeStampUtc >= fromUtc);
+                performanceData = _performanceData.Where(cnt => counterIds.Contains(cnt.CounterId) && cnt.TimeStampUtc >= fromUtc && (toUtc == default || cnt.TimeStampUtc <= toUtc));
             }
             return performanceData.OrderBy(c => c.TimeStampUtc).ToList();
         }
