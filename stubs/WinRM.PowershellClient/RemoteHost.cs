@@ -28,7 +28,6 @@ namespace WinRM.PowershellClient
         private static readonly ConcurrentDictionary<string, RemoteHost> _hosts = new ConcurrentDictionary<string, RemoteHost>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, string> _files = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, CollectorSet> _sets = new Dictionary<string, CollectorSet>(StringComparer.OrdinalIgnoreCase);
-        private readonly Dictionary<string, string> _tasks = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>
         /// Folder on this machine that holds one folder per host, standing for the host's %systemdrive%\PerfLogs\Admin
@@ -70,9 +69,9 @@ namespace WinRM.PowershellClient
                 if ((a = Call(cmd, "Get-PerformanceDataChunk", script)) != null)
                     return Chunk(DateTime.FromBinary(long.Parse(a[0])), a[1], a[2], LocalShares.Resolve(a[3], a[4], a[5]));
                 if (Arg(cmd, @"Register-ScheduledTask -Xml \(get-content ") is string xml)
-                    _tasks[Arg(cmd, "-TaskName ")] = ReadFile(xml);
-                else if (Arg(cmd, "Unregister-ScheduledTask -TaskName ") is string task)
-                    _tasks.Remove(task);
+                    ReadFile(xml);
+                else if (Arg(cmd, "Unregister-ScheduledTask -TaskName ") != null)
+                    return "";
                 else if (Arg(cmd, @"\$paramCollectorSet=") is string name)
                     return _sets.TryGetValue(name, out var set) ? JsonConvert.SerializeObject(set) : "";
                 else if (Arg(cmd, @"\$paramPerfFileLogs =\s*") is string logs)

@@ -6,9 +6,5 @@ namespace LanroLia.Common.Command
     /// </summary>
     public interface ICommandExecutionContext
     {
-        /// <summary>
-        /// Identifier of the task that runs the command; null when it runs in the caller.
-        /// </summary>
-        string TaskId { get; }
     }
 }

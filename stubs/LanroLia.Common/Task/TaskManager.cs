@@ -89,8 +89,6 @@ namespace LanroLia.Common.Task
         public DateTime? EndTimeUtc { get; private set; }
         public DtoOperationResult Result { get; private set; }
 
-        string ICommandExecutionContext.TaskId => Id;
-
         internal void Finish(DtoOperationResult result)
         {
             Result = result;

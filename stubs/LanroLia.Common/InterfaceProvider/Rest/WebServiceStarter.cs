@@ -1,7 +1,6 @@
 // Stand-in for the LanroLia platform framework: startup of the REST web host (services, MVC, Swagger, CORS, sign-in, static files).
 using System;
 using System.IO;
-using System.Linq;
 using LanroLia.Common.Authentication;
 using LanroLia.Common.Data.Model.Mapper;
 using LanroLia.Common.Data.Model.Platform;
@@ -10,9 +9,6 @@ using LanroLia.Common.InterfaceProvider.Rest.DataServices;
 using LanroLia.Common.Log;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
-using Microsoft.AspNetCore.Mvc;
-using Microsoft.AspNetCore.Mvc.Filters;
-using Microsoft.AspNetCore.Mvc.ModelBinding;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.FileProviders;
@@ -33,11 +29,8 @@ namespace LanroLia.Common.InterfaceProvider.Rest
 
         protected WebServiceStarter(IConfiguration configuration)
         {
-            Configuration = configuration;
             _logger = PlatformLogManager.GetDefaultLogger(GetType().FullName);
         }
-
-        public IConfiguration Configuration { get; }
 
         protected abstract void ConfigureDataServices(IServiceCollection services);
 
@@ -83,7 +76,6 @@ namespace LanroLia.Common.InterfaceProvider.Rest
             }
 
             AddMvcService(services);
-            services.Configure<MvcOptions>(o => o.Filters.Add(new UnreadableBodyFilter()));
             services.AddSwaggerGen(options =>
             {
                 SwaggerDefineDoc(options);
@@ -144,26 +136,6 @@ namespace LanroLia.Common.InterfaceProvider.Rest
             app.UseSwagger();
             app.UseSwaggerUI(o => o.SwaggerEndpoint(_settings.Swagger.EndPointPath, _settings.Swagger.EndpointDescription));
             app.UseMvc();
-        }
-
-        /// <summary>
-        /// Answers 400 to a request whose body could not be read into the action's model.
-        /// </summary>
-        private sealed class UnreadableBodyFilter : IActionFilter
-        {
-            public void OnActionExecuting(ActionExecutingContext context)
-            {
-                if (!context.ModelState.IsValid && context.ActionDescriptor.Parameters.Any(p =>
-                        p.BindingInfo?.BindingSource == BindingSource.Body && !context.ActionArguments.ContainsKey(p.Name)))
-                {
-                    var message = context.ModelState.Values.SelectMany(v => v.Errors).Select(e => e.ErrorMessage).FirstOrDefault();
-                    context.Result = new BadRequestObjectResult(new ErrorModel { Code = 400, Message = message });
-                }
-            }
-
-            public void OnActionExecuted(ActionExecutedContext context)
-            {
-            }
         }
     }
 }
