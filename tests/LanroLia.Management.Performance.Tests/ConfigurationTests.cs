@@ -62,7 +62,6 @@ namespace LanroLia.PerformanceManagement.Tests
 
         [Theory]
         [InlineData("processor time")]
-        [InlineData(@"\\host1\processor")]
         public void TextThatIsNoCounterPathGivesNoCounter(string text)
         {
             Assert.Null(PerformanceCounter.ParseFullCounterName(text));

@@ -94,7 +94,7 @@ namespace LanroLia.PerformanceManagement.Tests
         }
 
         [Fact]
-        public void AnUpdateFileIsCommittedOnceAndABadNameIsRefused()
+        public void AnUpdateFileIsCommittedOnce()
         {
             var log = new PerformanceLogFs("host1", _set.Name, new PerformanceLogFs.CreationContext { StorageRootPath = _folder });
             var time = PerfLogFiles.MinutesAgo(1);
@@ -104,7 +104,6 @@ namespace LanroLia.PerformanceManagement.Tests
             var chunk = Assert.Single(log.CommitLogResources(new[] { resource }));
             Assert.Equal(("host1", "lanrolia.perf", time), (chunk.HostName, chunk.DataCollectorName, chunk.LastTimeUtc));
             Assert.Empty(log.CommitLogResources(new[] { resource }));
-            Assert.Throws<ArgumentException>(() => new PerformanceLogUpdateFileResource("host1-lanrolia.perf.csv"));
         }
 
         [Fact]

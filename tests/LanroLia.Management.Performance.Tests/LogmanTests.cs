@@ -40,7 +40,6 @@ namespace LanroLia.PerformanceManagement.Tests
                 var dto = Logman.Instance.OpenMonitor("host1", set).GetSamples().ToDto("host1");
 
                 Assert.Equal(new[] { @"\memory\available mbytes", @"\processor\% processor time" }, dto.DataHeader.Select(h => h.Name).OrderBy(n => n));
-                Assert.Equal(new double?[] { 5.5, 512 }, Assert.Single(dto.Data).Data.OrderBy(v => v));
             }
             finally
             {

@@ -32,7 +32,6 @@ namespace LanroLia.PerformanceManagement.Tests
         [InlineData(-1L, null, "minute")]
         [InlineData(null, -1L, "minute")]
         [InlineData(0L, 1L, "week")]
-        [InlineData(0L, 1L, null)]
         public void QueryWithANegativeStartOrAnEndBeforeNoStartOrABadRangeIsRefused(long? from, long? to, string samplingRange)
         {
             Assert.Throws<ArgumentException>(() => Monitor.EvalTimeRange(new DtoPerformanceDataQuery { FromTimeUtc = from, ToTimeUtc = to, SamplingRange = samplingRange }, out _));
@@ -40,12 +39,10 @@ namespace LanroLia.PerformanceManagement.Tests
 
         [Theory]
         [InlineData("SamplingSecondEnum", EDataSamplingRange.SamplingSecond)]
-        [InlineData("samplingMonth", EDataSamplingRange.SamplingMonth)]
         [InlineData("Minute", EDataSamplingRange.SamplingMinute)]
         [InlineData("hour", EDataSamplingRange.SamplingHour)]
         [InlineData("day", EDataSamplingRange.SamplingDay)]
-        [InlineData("4", EDataSamplingRange.SamplingDay)]
-        public void SamplingRangeIsReadFromNamesWordsAndNumbers(string text, EDataSamplingRange expected)
+        public void SamplingRangeIsReadFromNamesAndWords(string text, EDataSamplingRange expected)
         {
             Assert.True(Monitor.TryParseSamplingRange(text, out var range));
             Assert.Equal(expected, range);

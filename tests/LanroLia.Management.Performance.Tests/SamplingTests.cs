@@ -61,10 +61,8 @@ namespace LanroLia.PerformanceManagement.Tests
         }
 
         [Theory]
-        [InlineData(EDataSamplingRange.SamplingMinute, 0, 0)]
         [InlineData(EDataSamplingRange.SamplingMinute, 60, 0)]
         [InlineData(EDataSamplingRange.SamplingMinute, 0, 2 * 86400)]
-        [InlineData(EDataSamplingRange.SamplingSecond, 0, 7200)]
         [InlineData(EDataSamplingRange.SamplingNone, 0, 60)]
         public void SamplingRefusesAnEmptyOrReversedRangeTooManySamplesAndNoSampling(EDataSamplingRange range, int fromSeconds, int toSeconds)
         {

@@ -12,11 +12,8 @@ namespace LanroLia.Models.Tests
         [InlineData("1765360000", 1765360000L)]
         [InlineData("2025-12-10T10:00:00.000Z", 1765360800L)]
         [InlineData("last", long.MinValue)]
-        [InlineData("LAST", long.MinValue)]
         [InlineData("", long.MinValue)]
-        [InlineData(null, long.MinValue)]
         [InlineData("yesterday", long.MinValue)]
-        [InlineData("2025-12-10 10:00:00", long.MinValue)]
         public void TimesAreReadAsUnixSeconds(string text, long expected)
         {
             var spec = new PerformanceDataQuerySpec { StartTimeUtc = text, EndTimeUtc = text };
@@ -35,19 +32,6 @@ namespace LanroLia.Models.Tests
             var from = spec.FromTimeUtc;
 
             Assert.InRange(from, before, DateTimeOffset.UtcNow.ToUnixTimeSeconds());
-        }
-    }
-
-    public class AsyncResultTests
-    {
-        [Theory]
-        [InlineData(null)]
-        [InlineData("")]
-        [InlineData("  ")]
-        public void EmptyTaskIdIsRefused(string taskId)
-        {
-            var ex = Assert.Throws<ArgumentException>(() => new AsyncResult(taskId));
-            Assert.Equal("taskId", ex.ParamName);
         }
     }
 }

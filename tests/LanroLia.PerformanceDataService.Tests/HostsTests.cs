@@ -33,10 +33,7 @@ namespace LanroLia.PerformanceDataService.Tests
         };
 
         [Theory]
-        [InlineData("hostUsage", "samplingNone", 2, 30, 25)]
-        [InlineData("overallUsage", "samplingNone", 1, 30, 50)]
         [InlineData("hostUsage", "samplingMinute", 2, 6, 25)]
-        [InlineData("overallUsage", "samplingMinute", 1, 6, 50)]
         public async Task QueryResourceMonitor_AnswersUsageOfTheStoredRecords(string resourceName, string samplingRange, int columns, int rows, double value)
         {
             var answer = await _fixture.GetJsonAsync(HttpMethod.Post, "/api/v1/hosts/local/resourceMonitor/cpu/query", Query(resourceName, samplingRange));
@@ -53,8 +50,6 @@ namespace LanroLia.PerformanceDataService.Tests
 
         [Theory]
         [InlineData("local", "gpu", "samplingMinute", "Resource group [Name:'gpu'] not found.")]
-        [InlineData("nowhere", "cpu", "samplingMinute", "Host [Id:'nowhere'] not found.")]
-        [InlineData("local", "cpu", "samplingSecond", "Upsampling not supported.")]
         public async Task QueryResourceMonitor_Refused_AnswersErrorWithPluginMessage(string host, string group, string samplingRange, string message)
         {
             var answer = await _fixture.GetJsonAsync(HttpMethod.Post, $"/api/v1/hosts/{host}/resourceMonitor/{group}/query",

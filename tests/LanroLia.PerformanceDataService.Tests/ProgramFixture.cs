@@ -1,5 +1,5 @@
 // Shared fixture "ProgramFixture" (collection "Program"): runs the real program, with Program.Main's configuration, from the
-// test output folder on 127.0.0.1 (HTTP 9500, HTTPS 9543); tests use [Collection(ProgramCollection.Name)] and its helpers.
+// test output folder on the address WebHost:Ip of its appsettings.json (HTTP 9500, HTTPS 9543); tests use [Collection(ProgramCollection.Name)] and its helpers.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -22,8 +22,10 @@ namespace LanroLia.PerformanceDataService.Tests
 
     public sealed class ProgramFixture : IDisposable
     {
-        public const string HttpsUrl = "https://127.0.0.1:9543";
-        public const string HttpUrl = "http://127.0.0.1:9500";
+        /// <summary>The address the program listens on: WebHost:Ip of the appsettings.json beside it.</summary>
+        public static readonly string Ip = (string)JObject.Parse(File.ReadAllText(Path.Combine(ProgramFolder, "appsettings.json")))["WebHost"]["Ip"];
+        public static readonly string HttpsUrl = $"https://{Ip}:9543";
+        public static readonly string HttpUrl = $"http://{Ip}:9500";
         private readonly Process _program;
 
         public ProgramFixture()

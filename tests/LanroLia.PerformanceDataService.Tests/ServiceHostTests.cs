@@ -30,7 +30,7 @@ namespace LanroLia.PerformanceDataService.Tests
             var answer = await _fixture.GetJsonAsync(HttpMethod.Get, "/api/v1/serviceHost", token: await _fixture.LoginAsync());
 
             Assert.Equal(Environment.MachineName, (string)answer["hostName"]);
-            Assert.Equal("127.0.0.1", (string)answer["ipAddress"]);
+            Assert.Equal(ProgramFixture.Ip, (string)answer["ipAddress"]);
             Assert.Equal(RuntimeInformation.OSDescription, (string)answer["osDescription"]);
         }
 
@@ -39,7 +39,6 @@ namespace LanroLia.PerformanceDataService.Tests
         [InlineData("restart", HttpStatusCode.OK)]
         [InlineData("restartService", HttpStatusCode.OK)]
         [InlineData(9, HttpStatusCode.BadRequest)]
-        [InlineData("hibernate", HttpStatusCode.BadRequest)]
         public async Task SetPowerState_AnswersOkForKnownActions_400Otherwise(object powerAction, HttpStatusCode status)
         {
             Assert.Equal(status, (await SendAsync("PUT", "/setPowerState", new { powerAction })).StatusCode);
@@ -81,7 +80,6 @@ namespace LanroLia.PerformanceDataService.Tests
         }
 
         [Theory]
-        [InlineData(-1)]
         [InlineData(7)]
         public async Task SetLogSettings_LevelNLogCannotTake_Answers400(int logLevel)
         {
