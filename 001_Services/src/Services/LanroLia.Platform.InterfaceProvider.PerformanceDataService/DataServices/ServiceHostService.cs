@@ -67,7 +67,7 @@ namespace LanroLia.Platform.InterfaceProvider.PerformanceDataService.DataService
                 SourceFiles = new List<string>(),
                 SourceDirectories = new List<string>(),
                 // As we don't have a persistent volume we should write the log to the wwwroot folder.
-                DestinationZipLogsPath = Path.Combine(Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).AbsolutePath), "wwwroot")
+                DestinationZipLogsPath = Path.Combine(Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath), "wwwroot")
             };
 
             if (collectLogsSettings.IncludeWebServerLogs)
