@@ -141,7 +141,7 @@ namespace LanroLia.PerformanceManagement.LogsManagement.Updater
 
             // Start new watcher task
             _logger?.Warn("Starting the performance log watcher task ...");
-            _performanceDataUpdaterTask = Task.Run(() => DoWatchNewLogData(_logUpdaterCancelationToken.Token));
+            _performanceDataUpdaterTask = Task.Run(() => DoWatchNewLogData(_performanceUpdaterCancelationToken.Token));
 
             _logger?.Warn("Performance log updater has been started");
         }
@@ -174,7 +174,7 @@ namespace LanroLia.PerformanceManagement.LogsManagement.Updater
             {
                 _performanceDataUpdaterTask.Wait();
             }
-            catch (TaskCanceledException)
+            catch (AggregateException)
             {
                 // No log a try wrapped task
             }
@@ -485,9 +485,16 @@ namespace LanroLia.PerformanceManagement.LogsManagement.Updater
         {
             if ( _deleteFileAfterDays == null || _deleteFileAfterDays == 0) { return; }
 
-            var oldFilesList = Directory.GetFiles(_perfLogStore.StorageRootPath)
-                .Where (x=> new FileInfo(x).LastAccessTime < DateTime.Now.AddDays(-_deleteFileAfterDays.Value)).ToList();
-            oldFilesList.ForEach(file => File.Delete(file));
+            try
+            {
+                var oldFilesList = Directory.GetFiles(_perfLogStore.StorageRootPath)
+                    .Where (x=> new FileInfo(x).LastAccessTime < DateTime.Now.AddDays(-_deleteFileAfterDays.Value)).ToList();
+                oldFilesList.ForEach(file => File.Delete(file));
+            }
+            catch (Exception ex)
+            {
+                _logger?.Error($"Failed to delete the old performance log files [Path:'{_perfLogStore.StorageRootPath}'](Error:'{ex.Message}')");
+            }
         }
     }
 }

@@ -65,7 +65,7 @@ namespace LanroLia.PerformanceManagement.LogsManagement.Updater
         /// The task result will be NULL if no operation needed.</returns>
         public Task ReadNewDataAsync()
         {
-            if (_currentTask != null)
+            if (_currentTask != null && !_currentTask.IsCompleted)
             {
                 _logger?.Debug("Skip new performance data reading [Reason:'Previews task is not completed yet']");
                 return Task.FromResult((IEnumerable<PerformanceLogDataChunk>)null);
