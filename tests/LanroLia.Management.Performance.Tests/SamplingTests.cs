@@ -9,8 +9,8 @@ namespace LanroLia.PerformanceManagement.Tests
     {
         private static readonly DateTime From = new DateTime(2026, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
-        private static PerformanceCounterEntry Entry(DateTime time, double value, string host = "host1", bool empty = false) =>
-            new PerformanceCounterEntry { CounterId = 7, CounterInstance = "_total", TimeStampUtc = time, Value = value, HostName = host, IsEmpty = empty };
+        private static PerformanceCounterEntry Entry(DateTime time, double value, string host = "host1", bool empty = false, int counterId = 7) =>
+            new PerformanceCounterEntry { CounterId = counterId, CounterInstance = "_total", TimeStampUtc = time, Value = value, HostName = host, IsEmpty = empty };
 
         private static DateTime Add(EDataSamplingRange range, int count) => range switch
         {
@@ -30,13 +30,13 @@ namespace LanroLia.PerformanceManagement.Tests
         public void DataIsSampledIntoRangesOfTheFactor(EDataSamplingRange range, int factor)
         {
             var firstEnd = Add(range, factor);
-            var data = new[] { Entry(From, 2), Entry(From.AddTicks((firstEnd - From).Ticks / 2), 4) };
+            var data = new[] { Entry(From, 2), Entry(From.AddTicks((firstEnd - From).Ticks / 2), 4), Entry(firstEnd, 6) };
 
             var samples = new PerformanceDataSampler(range, factor).DoSamplingData(From, Add(range, 2 * factor), "node", data).ToList();
 
-            Assert.Equal(3, samples.Count);
+            Assert.Equal(2, samples.Count);
             Assert.Equal((From, 3.0, false, "node"), (samples[0].TimeStampUtc, samples[0].Value, samples[0].IsEmpty, samples[0].HostName));
-            Assert.Equal((firstEnd, true), (samples[1].TimeStampUtc, samples[1].IsEmpty));
+            Assert.Equal((firstEnd, 6.0, false), (samples[1].TimeStampUtc, samples[1].Value, samples[1].IsEmpty));
         }
 
         [Theory]
@@ -52,12 +52,17 @@ namespace LanroLia.PerformanceManagement.Tests
         }
 
         [Fact]
-        public void OnlyEmptySamplesGroupIntoAnEmptySample()
+        public void OnlyEmptyOrMissingSamplesGroupIntoAnEmptySample()
         {
             var sample = Assert.Single(new PerformanceDataSampler().DoGroupSampledData(new[] { new[] { Entry(From, 5, empty: true) } }));
 
             Assert.Equal((0.0, true), (sample.Value, sample.IsEmpty));
             Assert.Empty(new PerformanceDataSampler().DoGroupSampledData(new PerformanceCounterEntry[][] { null }));
+            Assert.Empty(new PerformanceDataSampler().DoGroupSampledData(new[] { new PerformanceCounterEntry[0] }));
+
+            var samples = new PerformanceDataSampler().DoGroupSampledData(new[] { new[] { Entry(From, 2), Entry(From.AddMinutes(1), 4, counterId: 8) } });
+            var missing = Assert.Single(samples, s => s.CounterId == 7 && s.TimeStampUtc == From.AddMinutes(1));
+            Assert.Equal((0.0, true), (missing.Value, missing.IsEmpty));
         }
 
         [Theory]

@@ -79,7 +79,7 @@ namespace LanroLia.PerformanceDataProvider.Tests
         [InlineData("MEMORY", "hostUsage", T0 + 10, "samplingNone", 1, null, "total/total/h1 used/total/h1 total/total/h2 used/total/h2|0:1000,10,2000,20 10:1000,20,2000,40")]
         [InlineData("disk", "HostUsageEnum", T0 + 10, "SamplingNoneEnum", 1, "read_bytes", "read_bytes/sda/h1 read_bytes/sdb/h1 read_bytes/sda/h2 read_bytes/sdb/h2|0:10,20,20,40 10:20,40,40,80")]
         [InlineData("network", "OverallUsageEnum", T0 + 10, "SamplingNoneEnum", 1, "bytes_sent", "bytes_sent/eth0/|0:30 10:60")]
-        [InlineData("memory", "HostUsageEnum", T0 + 3600, "SamplingHourEnum", 1, "used", "used/total/h1 used/total/h2|0:15,30 3600:15,30")]
+        [InlineData("memory", "HostUsageEnum", T0 + 3600, "SamplingHourEnum", 1, "used", "used/total/h1 used/total/h2|0:15,30")]
         [InlineData("cpu", "HostUsageEnum", Last, "SamplingMinuteEnum", 2, null, "usage_guest/total/h1 usage_guest/total/h2|-40:15,30 80:30,60")]
         [InlineData("cpu", "OverallUsageEnum", Last, "SamplingMinuteEnum", 2, null, "usage_guest/total/|-40:45 80:90")]
         public void QueryHostResourceMonitor_AnswersTheGroupsUsage(string group, string resource, long to, string sampling, int factor, string counter, string expected)

@@ -33,7 +33,7 @@ namespace LanroLia.PerformanceDataService.Tests
         };
 
         [Theory]
-        [InlineData("hostUsage", "samplingMinute", 2, 6, 25)]
+        [InlineData("hostUsage", "samplingMinute", 2, 4, 25)]
         public async Task QueryResourceMonitor_AnswersUsageOfTheStoredRecords(string resourceName, string samplingRange, int columns, int rows, double value)
         {
             var answer = await _fixture.GetJsonAsync(HttpMethod.Post, "/api/v1/hosts/local/resourceMonitor/cpu/query", Query(resourceName, samplingRange));

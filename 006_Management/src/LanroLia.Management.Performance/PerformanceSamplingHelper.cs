@@ -70,7 +70,7 @@ namespace LanroLia.PerformanceManagement
 
             if( rangeTimeRanges.Count() <= 0 )
             {
-                return counterSampleList;
+                return Enumerable.Empty<PerformanceCounterEntry>();
             }
 
             counterSampleList = new List<PerformanceCounterEntry>(rangeTimeRanges.Count());
@@ -81,7 +81,7 @@ namespace LanroLia.PerformanceManagement
                     var counters = timeRange.Where(tr1 => tr1.CounterId == counterGroup.Key.CounterId 
                         && tr1.CounterInstance == counterGroup.Key.CounterInstance);
 
-                    var sample = PerformanceCounterEntry.Duplicate(counters.First(), timeRange.Key);
+                    var sample = PerformanceCounterEntry.Duplicate(counters.FirstOrDefault() ?? counterGroup.First(), timeRange.Key);
                     sample.HostName = null;
                     var sampleValues = counters.Where(x => !x.IsEmpty).Select(tv => tv.Value).ToList();
 
@@ -220,12 +220,12 @@ namespace LanroLia.PerformanceManagement
             while (fromTicks < toTicks)
             {
                 long nextRangeTicks = GetNextSamplingRange(fromTicks, samplingRange);
-                if (nextRangeTicks > requestedToUtc.Ticks)
+                if (nextRangeTicks >= requestedToUtc.Ticks)
                 {
                     break;
                 }
 
-                timeRangeList.Add(new SamplingRateRangeInfo(new DateTime(fromTicks, DateTimeKind.Utc), new DateTime(nextRangeTicks, DateTimeKind.Utc)));
+                timeRangeList.Add(new SamplingRateRangeInfo(new DateTime(fromTicks, DateTimeKind.Utc), new DateTime(nextRangeTicks - 1, DateTimeKind.Utc)));
                 fromTicks = nextRangeTicks;
             }
 
