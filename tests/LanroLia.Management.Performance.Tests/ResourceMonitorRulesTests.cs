@@ -73,6 +73,15 @@ namespace LanroLia.PerformanceManagement.Tests
             Assert.Throws<ArgumentException>(() => Monitor.EvalSecondsInSamplingRange(EDataSamplingRange.SamplingMonth));
         }
 
+        [Fact]
+        public void AHostWhoseRegistrationFailedCanBeRegisteredAgain()
+        {
+            var monitor = new ResourceMonitor.HostResourceMonitor();
+
+            Assert.Throws<ArgumentNullException>(() => monitor.RegisterDetachedHost("host7", "test.local", null, "custom.set", null));
+            Assert.Throws<ArgumentNullException>(() => monitor.RegisterDetachedHost("host7", "test.local", null, "custom.set", null));
+        }
+
         [Theory]
         [InlineData(true, false)]
         [InlineData(false, true)]

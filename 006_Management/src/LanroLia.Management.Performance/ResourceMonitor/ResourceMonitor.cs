@@ -175,11 +175,14 @@ namespace LanroLia.PerformanceManagement.ResourceMonitor
     /// <param name="hostAuthData">The host authenticate data.</param>
     public void CheckCollectorSet( string hostName, string hostDomain, AuthenticationData hostAuthData )
     {
-      InitializeDefaultPerformanceConfiguration();
+      lock ( _syncObject )
+      {
+        InitializeDefaultPerformanceConfiguration();
 
-      var needRestartSet = IsNeedRestartCollectorSet( hostName, "lanrolia.perf" );
+        var needRestartSet = IsNeedRestartCollectorSet( hostName, "lanrolia.perf" );
 
-      Logman.Instance.CheckCollectorSet( _perfConfiguration?.Build( new PerformanceConfiguration.BuildConfigurationContext() { HostName = hostName } ), hostName, hostDomain, hostAuthData, needRestartSet );
+        Logman.Instance.CheckCollectorSet( _perfConfiguration?.Build( new PerformanceConfiguration.BuildConfigurationContext() { HostName = hostName } ), hostName, hostDomain, hostAuthData, needRestartSet );
+      }
     }
 
     /// <summary>
@@ -236,15 +239,30 @@ namespace LanroLia.PerformanceManagement.ResourceMonitor
         _registeredHosts.Add( key, null );
       }
 
-      // Init config for a specified performance monitor
-      InitializePerformanceConfiguration( performanceSetName, counters );
-      
-      // Prepare collector
-      var collector = Logman.Instance.BindPerformanceCollector( _perfConfiguration?.Build( new PerformanceConfiguration.BuildConfigurationContext() { HostName = hostNameInFQDN } ), hostNameInFQDN, hostDomain, hostAuthData );
-
-      lock ( _registeredHosts )
+      try
       {
-        _registeredHosts[CreateKey( hostNameInFQDN, performanceSetName )] = Logman.Instance.OpenMonitor( hostNameInFQDN, collector );
+        lock ( _syncObject )
+        {
+          // Init config for a specified performance monitor
+          InitializePerformanceConfiguration( performanceSetName, counters );
+
+          // Prepare collector
+          var collector = Logman.Instance.BindPerformanceCollector( _perfConfiguration?.Build( new PerformanceConfiguration.BuildConfigurationContext() { HostName = hostNameInFQDN } ), hostNameInFQDN, hostDomain, hostAuthData );
+
+          lock ( _registeredHosts )
+          {
+            _registeredHosts[CreateKey( hostNameInFQDN, performanceSetName )] = Logman.Instance.OpenMonitor( hostNameInFQDN, collector );
+          }
+        }
+      }
+      catch
+      {
+        // The host is not registered: a later registration may try again
+        lock ( _registeredHosts )
+        {
+          _registeredHosts.Remove( CreateKey( hostNameInFQDN, performanceSetName ) );
+        }
+        throw;
       }
 
       // At this stage new resource host is registered on appropriate host.
@@ -520,7 +538,9 @@ namespace LanroLia.PerformanceManagement.ResourceMonitor
 
       if ( toUtc == DateTime.MaxValue && (fromUtc == default(DateTime) || fromUtc == DateTime.MaxValue))
       {
-        return GetLastData( resourceCounterNames );
+        var lastData = GetLastData( resourceCounterNames );
+        lastData.ForEach( d => d.PerformanceSamples = d.PerformanceSamples?.Where( smp => filterData == null || filterData( smp ) ) );
+        return lastData;
       }
 
       lock ( _registeredHosts )
