@@ -52,6 +52,7 @@ namespace LanroLia.PerformanceManagement.Tests
             var all = provider.SelectPerformanceData(PerfLogFiles.LowerCounters, t1, t2.AddSeconds(1)).ToList();
             Assert.Equal(new[] { 12.5, 2048, 30.25, 1024 }, all.OrderBy(e => e.TimeStampUtc).ThenByDescending(e => e.Value < 100).Select(e => e.Value));
             Assert.Equal(new[] { 30.25, 1024 }, provider.SelectPerformanceData(PerfLogFiles.LowerCounters).Select(e => e.Value).OrderBy(v => v));
+            Assert.Equal(new[] { 1024.0, 2048 }, provider.SelectPerformanceData(new[] { @"\processor(*)\% processor time", PerfLogFiles.LowerCounters[1] }, t1, t2).Select(e => e.Value).OrderBy(v => v));
 
             var monitor = new PerformanceMonitor("host1", provider, PerfLogFiles.LowerCounters);
             Assert.Equal(2, monitor.GetSamples().Count());
@@ -79,6 +80,33 @@ namespace LanroLia.PerformanceManagement.Tests
 
             Assert.Equal(new[] { 3.5, 4.5, 30, 40 }, monitor.NextSamples().Select(e => e.Value).OrderBy(v => v));
             Assert.Equal(8, monitor.GetSamples(PerfLogFiles.Counters, t[0], t[3]).Count());
+        }
+
+        [Theory]
+        [InlineData("memory")]
+        [InlineData("sqlite")]
+        public void AnEmptyLogStoresNothing(string kind)
+        {
+            var file = "host1@lanrolia.perf#20260101000000-20260101000000.csv";
+            File.WriteAllText(Path.Combine(_folder, file), "");
+
+            Assert.Equal(0, Store(CreateStore(kind), file));
+        }
+
+        [Fact]
+        public void TheMemoryStoreStoresNothingOfAnUnregisteredHost()
+        {
+            Assert.Equal(0, Store(CreateStore("memory"), PerfLogFiles.WriteUpdateFile(_folder, "host9", "lanrolia.perf", (PerfLogFiles.MinutesAgo(1), new[] { 1.0, 2 }))));
+        }
+
+        [Fact]
+        public void TheSqliteStoreCountsNoSampleItCouldNotSave()
+        {
+            var store = CreateStore("sqlite");
+            var file = PerfLogFiles.WriteUpdateFile(_folder, "host1", "lanrolia.perf", (PerfLogFiles.MinutesAgo(1), new[] { 1.0, 2 }));
+
+            Assert.Equal(2, Store(store, file));
+            Assert.Equal(0, Store(store, file));
         }
 
         [Theory]

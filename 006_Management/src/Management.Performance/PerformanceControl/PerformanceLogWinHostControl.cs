@@ -237,8 +237,9 @@ $commandResult = Remove-Item $paramPerfFileLogs";
                     result = result.Trim(new char[] { '\n', '\r' });
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                 _logger.Error($"Failed to execute the remote command on node [Name:'{_hostId.Ip?.ToString() ?? _hostId.Name}']. Error ('{e.Message}') ");
                  result = "";
             }
 

@@ -134,7 +134,7 @@ namespace LanroLia.PerformanceManagement.LogsManagement.Store
         {
             if (_updateFileReader.EndOfStream)
             {
-                return null;
+                return new List<PerformanceLogCounterInfo>();
             }
 
             var performanceSamples = _updateFileReader.ReadLine().Split(PerformanceSamplesSeparator);

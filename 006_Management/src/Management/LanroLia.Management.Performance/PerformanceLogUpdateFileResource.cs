@@ -26,7 +26,7 @@ namespace LanroLia.PerformanceManagement.LogsManagement.Store
         {
             if (!ValidateFileName(fileNameInStorage))
             {
-                throw new ArgumentException("Invalid the update file format [file:{filePathInStorage}]");
+                throw new ArgumentException($"Invalid the update file format [file:{fileNameInStorage}]");
             }
 
             BuildResource(fileNameInStorage);

@@ -95,7 +95,9 @@ namespace LanroLia.PerformanceManagement.CountersStore
                 IsEmpty = from.IsEmpty,
                 TimeStampUtc = toNewTimeUtc,
                 CounterInstance = from.CounterInstance,
-                HostName = from.HostName
+                HostName = from.HostName,
+                InstanceGroup1 = from.InstanceGroup1,
+                InstanceGroup2 = from.InstanceGroup2
             };
         }
     }

@@ -56,7 +56,7 @@ internal class PerformanceLogsFsStorage:IPerformanceLogsStorage
 
         if (string.IsNullOrEmpty(_storageRootPath) || string.IsNullOrEmpty(_storageRemoteUpdatePath))
         {
-            throw new ArgumentNullException("Performance: FS log storage can not be started because path to storage is 'Undefined'. Setup the valid storage path in file 'appsettings.json']");
+            throw new ArgumentNullException(nameof(context), "Performance: FS log storage can not be started because path to storage is 'Undefined'. Setup the valid storage path in file 'appsettings.json']");
         }
 
         if (!Path.IsPathRooted(_storageRootPath))
@@ -142,7 +142,7 @@ internal class PerformanceLogsFsStorage:IPerformanceLogsStorage
         if (!_logs.TryAdd(LogKeyBuilder.GetKey(hostName, collectorSet.Name), log))
         {
             _logger?.Error( $"Failed to register performance collector [Name:'{collectorSet.Name}'] for host [Name:'{hostName}']");
-            return null;
+            return GetLog(hostName, collectorSet.Name);
         }
        
 

@@ -68,7 +68,7 @@ namespace LanroLia.PerformanceManagement.CountersStore.InMemoryStore
 
         public long BulkInsertCounters(string hostName, string performanceCollectorName, IPerformanceLogResourceReader data)
         {
-            var logger = _performanceDataStores[hostName.ToLowerInvariant()]?.GetLog(performanceCollectorName);
+            var logger = _performanceDataStores.GetValueOrDefault(hostName.ToLowerInvariant())?.GetLog(performanceCollectorName);
             if (logger == null)
             {
                 return 0;

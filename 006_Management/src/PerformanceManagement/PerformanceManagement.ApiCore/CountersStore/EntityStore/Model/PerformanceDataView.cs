@@ -94,15 +94,10 @@ namespace LanroLia.PerformanceManagement.CountersStore.EntityStore.Model
                             OrderBy(s => s.TimeStampUtc);
                     }
 
-                    // filter by instance
-                    if (requestedCounters.FirstOrDefault().GetInstanceObject().IsAll)
-                    {
-                        counterSamples = counterSamples.Where(t => t.CounterContextId > 2);
-                    }
-                    else if (requestedCounters.FirstOrDefault().GetInstanceObject().IsTotal)
-                    {
-                        counterSamples = counterSamples.Where(t => t.CounterContextId == 2);
-                    }
+                    // filter by instance of the sample's requested counter
+                    counterSamples = counterSamples.Where(t => requestedCounters.Any(c =>
+                        performanceCountersByName.Any(p => p.Id == t.CounterId && p.FullName == c.GetTemplateFullName()) &&
+                        (c.GetInstanceObject().IsAll ? t.CounterContextId > 2 : !c.GetInstanceObject().IsTotal || t.CounterContextId == 2)));
 
                     var performanceData = counterSamples.Select(cs => new PerformanceCounterEntry
                     {

@@ -69,10 +69,10 @@ namespace LanroLia.PerformanceManagement.CountersStore.EntityStore
                 lock (dbCtx.AcquireLock)
                 {
                     //idx: Get host and collector info
-                    var host = dbCtx.Hosts.AsNoTracking().Single(h => h.DnsHostName == (hostName.ToLowerInvariant()));
+                    var host = dbCtx.Hosts.AsNoTracking().SingleOrDefault(h => h.DnsHostName == (hostName.ToLowerInvariant()));
                     if (host == null)
                         throw new ArgumentException($"No registered host [Name:'{hostName}'] found.");
-                    var collector = dbCtx.Collectors.AsNoTracking().Single(c => c.Name == (performanceCollectorName.ToLowerInvariant()));
+                    var collector = dbCtx.Collectors.AsNoTracking().SingleOrDefault(c => c.Name == (performanceCollectorName.ToLowerInvariant()));
                     if (collector == null)
                         throw new ArgumentException($"No registered collector [Name:'{performanceCollectorName}'] found.");
 
@@ -138,6 +138,7 @@ namespace LanroLia.PerformanceManagement.CountersStore.EntityStore
                     catch (Exception ex)
                     { 
                         _logger.Error($"Failed to save new counter samples for [Host:'{host.DnsHostName}', Collector:'{collector.Name}'] to DB. Error ('{ex.Message ?? ""}')"); 
+                        recordsCount = 0;
                     }
                 }
             }
@@ -212,6 +213,7 @@ namespace LanroLia.PerformanceManagement.CountersStore.EntityStore
                 catch(Exception ex)
                 {
                     _logger.Error("RemoveHostCounters error " + ex.Message);
+                    throw;
                 }
 
             }

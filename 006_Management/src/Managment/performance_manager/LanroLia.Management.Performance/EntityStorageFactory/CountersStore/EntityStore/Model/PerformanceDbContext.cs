@@ -1,6 +1,9 @@
 using Microsoft.EntityFrameworkCore;
+using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
+using System.Security.Cryptography;
+using System.Text;
 using LanroLia.PerformanceManagement.CountersStore;
 
 namespace LanroLia.PerformanceManagement.CountersStore.EntityStore.Model
@@ -73,6 +76,6 @@ namespace LanroLia.PerformanceManagement.CountersStore.EntityStore.Model
             return new MdlPerformanceCounterInfo() { FullName = counterName, Id = GenerateCounterId(counterName) };
         }
 
-        internal static int GenerateCounterId(string counterName) { return counterName.GetHashCode(); }
+        internal static int GenerateCounterId(string counterName) { return BitConverter.ToInt32(SHA256.HashData(Encoding.UTF8.GetBytes(counterName))); }
     }
 }
