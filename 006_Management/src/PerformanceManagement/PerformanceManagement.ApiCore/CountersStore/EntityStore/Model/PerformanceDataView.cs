@@ -95,9 +95,11 @@ namespace LanroLia.PerformanceManagement.CountersStore.EntityStore.Model
                     }
 
                     // filter by instance of the sample's requested counter
-                    counterSamples = counterSamples.Where(t => requestedCounters.Any(c =>
-                        performanceCountersByName.Any(p => p.Id == t.CounterId && p.FullName == c.GetTemplateFullName()) &&
-                        (c.GetInstanceObject().IsAll ? t.CounterContextId > 2 : !c.GetInstanceObject().IsTotal || t.CounterContextId == 2)));
+                    var requestedInstances = requestedCounters
+                        .Select(c => (CounterId: performanceCountersByName.FirstOrDefault(p => p.FullName == c.GetTemplateFullName())?.Id, Instance: c.GetInstanceObject()))
+                        .ToList();
+                    counterSamples = counterSamples.Where(t => requestedInstances.Any(r => r.CounterId == t.CounterId &&
+                        (r.Instance.IsAll ? t.CounterContextId > 2 : !r.Instance.IsTotal || t.CounterContextId == 2)));
 
                     var performanceData = counterSamples.Select(cs => new PerformanceCounterEntry
                     {
