@@ -30,7 +30,7 @@ namespace LanroLia.Platform.InterfaceProvider.PerformanceDataService.Models
         /// </summary>
         public ServiceRoot( string rootName = null)
         {
-            ( (ModelObject)this ).Name = rootName;
+            this.Name = rootName;
             this.ProtocolVersion = "1.0.0";
         }
     }
