@@ -45,7 +45,7 @@ namespace LanroLia.PerformanceDataService
 
             cfg.RegisterService(cfgInst =>
             {
-                var sslParams = new SSLCertificateParameters
+                return new SSLCertificateParameters
                 {
                     CommonName = "MiveRel Performance Data Service Local CA",
                     StateOrProvinceName = "Massachusetts",
@@ -54,7 +54,6 @@ namespace LanroLia.PerformanceDataService
                     OrganizationName = "MiveRel Software Inc",
                     OrganizationalUnitName = "MiveRel Software Inc"
                 };
-                return sslParams;
             });
 
             cfg.PlatformComponents
