@@ -42,9 +42,9 @@ namespace LanroLia.Platform.InterfaceProvider.PerformanceDataService.Controllers
         [ProducesResponseType(typeof(ErrorModel), 500)]
         public virtual IActionResult GetTasks()
         {
-            TaskCollectionModel task = Service.GetTasks();
+            TaskCollectionModel tasks = Service.GetTasks();
 
-            return Ok(task);
+            return Ok(tasks);
         }
     
 

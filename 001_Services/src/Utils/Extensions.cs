@@ -19,9 +19,9 @@ namespace LanroLia.Platform.InterfaceProvider.PerformanceDataService.Utils
             return SharedDataProvider.Instance.Settings.API_SSL_port;
         }
 
-        public static AsyncResult ExecuteCommandAsync( this PerformanceDataProviderComponent perfComponent, string PluginCommandName, params object[] ts )
+        public static AsyncResult ExecuteCommandAsync( this PerformanceDataProviderComponent perfComponent, string pluginCommandName, params object[] args )
         {
-            var newTask = perfComponent.ExecutePluginCommandAsync( PluginCommandName, ts );
+            var newTask = perfComponent.ExecutePluginCommandAsync( pluginCommandName, args );
             return new AsyncResult( newTask?.Id );
         }
     }

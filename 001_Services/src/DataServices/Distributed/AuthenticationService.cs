@@ -41,12 +41,10 @@ namespace LanroLia.Platform.InterfaceProvider.PerformanceDataService.DataService
         {
             var user = string.IsNullOrWhiteSpace(jwtToken) ? null : _authService.FindUserByToken(jwtToken.Trim());
 
-            var res = new PlatformTokenInfo()
+            return new PlatformTokenInfo()
             {
                 IsValid = user != null
             };
-
-            return res;
 
         }
 
@@ -65,17 +63,13 @@ namespace LanroLia.Platform.InterfaceProvider.PerformanceDataService.DataService
 
         public async Task<string> RenewTokenAsync(string token)
         {
-            var result = await Task.FromResult(_authService.RenewJwt(token));
-
-            return result;
+            return await Task.FromResult(_authService.RenewJwt(token));
         }
 
         public bool Logout(string token)
         {
 
-            var result = _authService.Logout(token);
-
-            return result;
+            return _authService.Logout(token);
 
         }
 
@@ -88,9 +82,7 @@ namespace LanroLia.Platform.InterfaceProvider.PerformanceDataService.DataService
                 await file.CopyToAsync(ms);
                 var certData = ms.ToArray();
 
-                var result = _secProvider.AddCertificate(certData);
-                
-                return result;
+                return _secProvider.AddCertificate(certData);
             }
         }
 
@@ -98,17 +90,13 @@ namespace LanroLia.Platform.InterfaceProvider.PerformanceDataService.DataService
         public DtoUser GetUserInfoByToken(string token)
         {
             // Remove leading and trailing white space, including \n, \r, <space>, <tab>, and so on...
-            var result = _authService.FindUserByToken(token.Trim());
-
-            return result;
+            return _authService.FindUserByToken(token.Trim());
         }
 
         /// <inheritdoc />
         public DtoUser GetUserInfoById(string userId)
         {
-            var result = _authService.FindUserById(userId);
-
-            return result;
+            return _authService.FindUserById(userId);
         }
     }
 }

@@ -27,8 +27,7 @@ namespace LanroLia.Platform.InterfaceProvider.PerformanceDataService.DataService
         //---------------------------------------------------------
         public AsyncResult RegisterHost( RegisterHostSpec registerHostSpec)
         {
-            var response = _adapter.ExecuteCommandAsync("RegisterHost", new object[]{ Mapper.Map<DtoRegisterHostSettings>( registerHostSpec ) });
-            return response;
+            return _adapter.ExecuteCommandAsync(PdpCommandNames.RegisterHost, new object[]{ Mapper.Map<DtoRegisterHostSettings>( registerHostSpec ) });
         }
 
         //---------------------------------------------------------
@@ -37,11 +36,10 @@ namespace LanroLia.Platform.InterfaceProvider.PerformanceDataService.DataService
         public HostPerformance QueryResourceMonitor( string hostId, string resourceGroup, PerformanceDataQuerySpec perfDataQuerySpec )
         {
             var perfDataQuery = Mapper.Map<DtoPerformanceDataQuery>( perfDataQuerySpec );
-            var response      = _adapter.ExecutePluginCommand<HostPerformance>( "QueryHostResourceMonitor",
-                                                                                 hostId,
-                                                                                 resourceGroup,
-                                                                                 perfDataQuery );
-            return response;
+            return _adapter.ExecutePluginCommand<HostPerformance>( PdpCommandNames.QueryHostResourceMonitor,
+                                                                   hostId,
+                                                                   resourceGroup,
+                                                                   perfDataQuery );
         }                  
     }
 }
