@@ -83,7 +83,7 @@ namespace LanroLia.Platform.Plugin.PerformanceDataProvider
         }
 
         [PluginCommandHandler("Test")]
-        public DtoOperationResult GetInfrastructures(ICommandExecutionContext context)
+        public DtoOperationResult Test(ICommandExecutionContext context)
         {
             try
             {
@@ -96,7 +96,7 @@ namespace LanroLia.Platform.Plugin.PerformanceDataProvider
             }
         }
 
-        [PluginCommandHandler("RegisterHost")]
+        [PluginCommandHandler(PdpCommandNames.RegisterHost)]
         public DtoOperationResult RegisterHost(DtoRegisterHostSettings registerHostSettings,
             ICommandExecutionContext context)
         {
@@ -111,7 +111,7 @@ namespace LanroLia.Platform.Plugin.PerformanceDataProvider
             }
         }
 
-        [PluginCommandHandler("QueryHostResourceMonitor")]
+        [PluginCommandHandler(PdpCommandNames.QueryHostResourceMonitor)]
         public DtoOperationResult QueryHostResourceMonitor(string hostId, string resourceGroup, 
                                                            DtoPerformanceDataQuery query,
                                                            ICommandExecutionContext context)

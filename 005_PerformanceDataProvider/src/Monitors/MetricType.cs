@@ -1,5 +1,3 @@
-global using EMetricType = LanroLia.Platform.Plugin.PerformanceDataProvider.Monitors.MetricType;
-
 namespace LanroLia.Platform.Plugin.PerformanceDataProvider.Monitors
 {
     /// <summary>

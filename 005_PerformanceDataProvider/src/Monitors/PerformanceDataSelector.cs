@@ -89,7 +89,7 @@ internal sealed class PerformanceDataSelector<T>
     {
         foreach (var ci in _counters)
         {
-            if (ci.MetricType == EMetricType.Gauge)
+            if (ci.MetricType == MetricType.Gauge)
             {
                 counterData.AddRange(SelectDataFromGaugeMetrics(hostName, metrics, ci));
             }

@@ -27,9 +27,9 @@ namespace LanroLia.Platform.Plugin.PerformanceDataProvider.Utils
 
             tables.Sort(comparison);
 
-            if (perfClient is PerformanceClient voodooPerfClient)
+            if (perfClient is PerformanceClient performanceClient)
             {
-                tables.ForEach(i => voodooPerfClient.CreateSecondaryIndexes(i.Name));
+                tables.ForEach(i => performanceClient.CreateSecondaryIndexes(i.Name));
             }
 
             _tables = tables;
