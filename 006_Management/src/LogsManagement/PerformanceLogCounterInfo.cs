@@ -38,9 +38,9 @@ namespace LanroLia.PerformanceManagement.LogsManagement
             get { return _systemCounter; }
         }
 
-        private static int GenerateCounterKey(string _counterName)
+        private static int GenerateCounterKey(string counterName)
         {
-            return _counterName.GetHashCode();
+            return counterName.GetHashCode();
         }
     }
 }

@@ -12,7 +12,7 @@ using WinRM.PowershellClient;
 namespace LanroLia.PerformanceManagement.PerformanceControl
 {
     /// <summary>
-    /// The icepack for the performance host log management features.
+    /// The facade of the performance host log management features.
     /// The windows performance collector logic realization
     /// </summary>
     class PerformanceLogWinHostControl : IPerformanceLogHostContol
@@ -88,22 +88,22 @@ $scriptPath = ""{GetScriptFilePathRemote(PsScriptGetPerformanceChunk)}""
 $commandResult = Get-PerformanceDataChunk ""{EscapePsString(fromDateUtcBinary)}"" ""{_clientPerformanceLogsRoot}"" ""{EscapePsString(performanceCounterFileTemplate)}"" ""{EscapePsString(pathToDownload)}"" ""{EscapePsString(authToDownloadPath.Login)}"" ""{EscapePsString(authToDownloadPath.Password)}"" ";
 
             string commandResult = ExecuteRemotePsCommand(psCommand, true, new List<string> { authToDownloadPath.Password });
-            string stFilesMap;
+            string uploadedFiles;
              PerformanceDataChunkInfo dataChunk;
             try
             {
                 dataChunk = Newtonsoft.Json.JsonConvert.DeserializeObject<PerformanceDataChunkInfo>(commandResult);
-                stFilesMap = dataChunk.UploadedFiles;
+                uploadedFiles = dataChunk.UploadedFiles;
             }
             catch
             {
                 // Something went wrong. Need to update scripts
-                stFilesMap = commandResult;
+                uploadedFiles = commandResult;
                 ReinstallPerformanceLog();
             }
 
-            return string.IsNullOrEmpty(stFilesMap) ?
-                null : new List<DtoPerformanceLogUpdateInfo>(stFilesMap.Split(',').Select(file =>
+            return string.IsNullOrEmpty(uploadedFiles) ?
+                null : new List<DtoPerformanceLogUpdateInfo>(uploadedFiles.Split(',').Select(file =>
                     new DtoPerformanceLogUpdateInfo
                     {
                         LogResource = TextHelper.RemoveAllRN(file)
@@ -178,8 +178,7 @@ $commandResult=$retVal";
             {
                 return null;
             }
-            DtoPerformanceDataCollectorSetInfo result = JsonSerializationHelper.FromJson<DtoPerformanceDataCollectorSetInfo>(TextHelper.RemoveAllRN(commandResult));
-            return result;
+            return JsonSerializationHelper.FromJson<DtoPerformanceDataCollectorSetInfo>(TextHelper.RemoveAllRN(commandResult));
         }
 
         public virtual void StartDataCollecting(string dataCollectorSetName)
@@ -266,10 +265,10 @@ $commandResult = Remove-Item $paramPerfFileLogs";
                     {
                         // Open embedded resource to temp local file 
                         var tempFilePath = Path.Combine(GetConfigFolderLocal(), Path.GetTempFileName());
-                        using (var file1 = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceFilePath))
+                        using (var resourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceFilePath))
                         using (var outputFile = new FileStream(tempFilePath, FileMode.Create, FileAccess.Write))
                         {
-                            file1.CopyTo(outputFile);
+                            resourceStream.CopyTo(outputFile);
                         }
 
                         GetPsInstance().Upload(tempFilePath, GetScriptsPathRemoteAsExpression(), file);

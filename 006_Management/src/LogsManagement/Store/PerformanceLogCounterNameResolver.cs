@@ -63,7 +63,6 @@ internal class PerformanceLogCounterNameResolver : IPerformanceLogCounterNameRes
     {
         if (_counters.Count <= counterIndex) return null;
 
-        var counter = _counters.ElementAt(counterIndex);
-        return counter;
+        return _counters.ElementAt(counterIndex);
     }
 }

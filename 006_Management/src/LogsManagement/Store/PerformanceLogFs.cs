@@ -41,7 +41,7 @@ internal class PerformanceLogFs : IPerformanceLog
     private string _hostName;
     private string _collectorName;
     private string _storageRootPath;
-    private string _storageRetoteUpdatePath;
+    private string _storageRemoteUpdatePath;
     private string _storageRemoteRootPath;
     private Dictionary<string, PerformanceLogUpdateFileResource> _updateFiles;
     private IPerformanceLogCounterNameResolver _countersNameResolver;
@@ -61,7 +61,7 @@ internal class PerformanceLogFs : IPerformanceLog
         _collectorName = collectorName;
         _storageRootPath = context?.StorageRootPath;
 
-        _storageRetoteUpdatePath = context.StorageRemoteUpdatePath;
+        _storageRemoteUpdatePath = context.StorageRemoteUpdatePath;
         _deleteFileAfterRead= context.DeleteFileAfterRead;
         _storageRemoteRootPath = context.StorageRemoteRootPath;
    
@@ -162,7 +162,7 @@ internal class PerformanceLogFs : IPerformanceLog
 
     string IPerformanceLog.GetUNCName()
     {
-        return @"\\" + _storageRemoteRootPath + @"\" + _storageRetoteUpdatePath;
+        return @"\\" + _storageRemoteRootPath + @"\" + _storageRemoteUpdatePath;
     }
 
     /// <summary>

@@ -6,16 +6,16 @@ using System.Linq;
 namespace LanroLia.PerformanceManagement.LogsManagement.Store
 {
     /// <summary>
-    /// Performance log update file (.blg) storage reader
+    /// Performance log update file (.csv) storage reader
     /// </summary>
     /// <remarks>
-    /// File format: *{ShodId}@{CollectorName}#{UpdateDate}.blg 
-    /// Example: TEST-DC1@MyDataCollectorSet#20211112235959.blg
+    /// File format: {HostName}@{CollectorName}#{FirstDate}-{LastDate}.csv
+    /// Example: TEST-DC1@MyDataCollectorSet#20211112235000-20211112235959.csv
     /// </remarks>
     internal class PerformanceLogUpdateFileReader : IPerformanceLogResourceReader, IDisposable
     {
         /// <summary>
-        /// .blg file-specific format for separation the samples in a performance data set
+        /// .csv file-specific format for separation the samples in a performance data set
         /// </summary>
         const char PerformanceSamplesSeparator = ',';
         private string _updateFile;

@@ -8,7 +8,7 @@ namespace LanroLia.PerformanceManagement.LogsManagement.Store
     /// Performance log update file resource
     /// </summary>
     /// <remarks>
-    /// File format: "^.*@.+#\d+-\d+.blg$";
+    /// File format: "^.*@.+#\d+-\d+.csv$";
     /// </remarks>
     internal class PerformanceLogUpdateFileResource : IPerformanceLogResource
     {
@@ -55,18 +55,18 @@ namespace LanroLia.PerformanceManagement.LogsManagement.Store
         #endregion // Implementation for the interface IPerformanceLogResource
 
         /// <summary>
-        /// Collector set name of the .blg resource
+        /// Collector set name of the .csv resource
         /// </summary>
         public string CollectorName => _fileInfo.CollectorName;
 
         #region Private members
 
         /// <summary>
-        /// Parse the .blg file name
+        /// Parse the .csv file name
         /// </summary>
         /// <returns>An initialized structure containing the file name data</returns>
         /// <example>
-        /// Input: TEST-DC1@MyDataCollectorSet#20211112090807-20211112091607.blg\
+        /// Input: TEST-DC1@MyDataCollectorSet#20211112090807-20211112091607.csv
         /// Output: (HostName: TEST - DC1, CollectorName: MyDataCollectorSet, FirstTimeUtc: 20211112090807, LastTimeUtc: 20211112091607)
         /// </example>
         private static UpdateFileInfo ParseUpdateFileName(string updateLogFileName)

@@ -392,11 +392,9 @@ namespace LanroLia.PerformanceManagement.LogsManagement.Updater
         /// <returns>List of the pipeline names</returns>
         private IEnumerable<string> GetNodeDataPipeLine(string node)
         {
-            var sel = _logDataPipelines
+            return _logDataPipelines
                 .Where(x => 0 == string.Compare(x.Key.Split('\\')?[0], node))
                 .Select(x => x.Key);
-
-            return sel;
         }
 
         /// <summary>
@@ -472,9 +470,9 @@ namespace LanroLia.PerformanceManagement.LogsManagement.Updater
         /// <param name="performanceCollectorName"></param>
         private void DeleteLocalLogsFiles(string hostName, string performanceCollectorName)
         {
-            var since = string.Format(LogFilesTemplate, hostName, performanceCollectorName);
+            var searchPattern = string.Format(LogFilesTemplate, hostName, performanceCollectorName);
 
-            Directory.GetFiles(_perfLogStore.StorageRootPath, since).ToList()
+            Directory.GetFiles(_perfLogStore.StorageRootPath, searchPattern).ToList()
                 .ForEach(file => File.Delete(file));
         }
 
