@@ -19,7 +19,7 @@ namespace LanroLia.PerformanceManagement.Configuration
 
         [XmlElement(Order = 1)] public EDataCollectorSetStatus Status { get; set; } = EDataCollectorSetStatus.Stopped;
 
-        [XmlElement(Order = 2)] public ulong Duration { get; set; } = 0;
+        [XmlElement(Order = 2)] public ulong Duration { get; set; } = DurationNotStopAutomatically;
 
         [XmlElement(Order = 3, IsNullable = false)]
         public string Description { get; set; }
@@ -45,11 +45,11 @@ namespace LanroLia.PerformanceManagement.Configuration
 
         [XmlElement(Order = 12)] public ECfgBoolean Segment { get; set; } = ECfgBoolean.No;
 
-        [XmlElement(Order = 13)] public ulong SegmentMaxDuration { get; set; } = 0;
+        [XmlElement(Order = 13)] public ulong SegmentMaxDuration { get; set; } = DurationSegmentTimeNoLimit;
 
-        [XmlElement(Order = 14)] public ulong SegmentMaxSize { get; set; } = 0;
+        [XmlElement(Order = 14)] public ulong SegmentMaxSize { get; set; } = SegmentSizeUnlimited;
 
-        [XmlElement(Order = 15)] public ulong SerialNumber { get; set; } = 1;
+        [XmlElement(Order = 15)] public ulong SerialNumber { get; set; } = FirstSerialNumber;
 
         [XmlElement(Order = 16)] public string Server { get; set; }
 

@@ -18,11 +18,11 @@ namespace LanroLia.PerformanceManagement.Configuration
 
         public ECfgBoolean CheckBeforeRunning { get; set; } = ECfgBoolean.No;
 
-        public ulong MinFreeDisk { get; set; } = 0;
+        public ulong MinFreeDisk { get; set; } = NoMinimumSpaceRemainAvailable;
 
-        public ulong MaxSize { get; set; } = 0;
+        public ulong MaxSize { get; set; } = NoMaxSizeForFilesUnderCollector;
 
-        public ulong MaxFolderCount { get; set; } = 0;
+        public ulong MaxFolderCount { get; set; } = NoMaxNumOfSubFoldersThreshold;
 
         public string ReportFileName { get; set; }
 

@@ -342,9 +342,9 @@ namespace LanroLia.PerformanceManagement.ResourceMonitor
       // Eval start time
       if ( !query.FromTimeUtc.HasValue )
         fromTimeUtc = default(DateTime);
-      else if ( query.FromTimeUtc == 1 || query.FromTimeUtc == DateTime.MinValue.Ticks )
+      else if ( query.FromTimeUtc == PerformanceDataQueryTokens.DateTimeNow || query.FromTimeUtc == DateTime.MinValue.Ticks )
         fromTimeUtc = curTimeUtc;
-      else if ( query.FromTimeUtc == 2 || query.FromTimeUtc == DateTime.MaxValue.Ticks )
+      else if ( query.FromTimeUtc == PerformanceDataQueryTokens.DateTimeLastDate || query.FromTimeUtc == DateTime.MaxValue.Ticks )
         fromTimeUtc = DateTime.MaxValue;
       else
         fromTimeUtc = new DateTime( query.FromTimeUtc.Value, DateTimeKind.Utc );
@@ -352,9 +352,9 @@ namespace LanroLia.PerformanceManagement.ResourceMonitor
       // Eval end time
       if ( !query.ToTimeUtc.HasValue )
         toTimeUtc = DateTime.MaxValue;
-      else if ( query.ToTimeUtc == 1 || query.ToTimeUtc == DateTime.MinValue.Ticks )
+      else if ( query.ToTimeUtc == PerformanceDataQueryTokens.DateTimeNow || query.ToTimeUtc == DateTime.MinValue.Ticks )
         toTimeUtc = curTimeUtc;
-      else if ( query.ToTimeUtc == 2 || query.ToTimeUtc == DateTime.MaxValue.Ticks )
+      else if ( query.ToTimeUtc == PerformanceDataQueryTokens.DateTimeLastDate || query.ToTimeUtc == DateTime.MaxValue.Ticks )
         toTimeUtc = DateTime.MaxValue;
       else if ( query.ToTimeUtc < 0 )
       {
@@ -393,9 +393,9 @@ namespace LanroLia.PerformanceManagement.ResourceMonitor
       // Eval start time
       if ( !query.FromTimeUtc.HasValue )
         fromTimeUtc = default(DateTime);
-      else if ( query.FromTimeUtc == 1 || query.FromTimeUtc == DateTime.MinValue.Ticks )
+      else if ( query.FromTimeUtc == PerformanceDataQueryTokens.DateTimeNow || query.FromTimeUtc == DateTime.MinValue.Ticks )
         fromTimeUtc = curTimeUtc;
-      else if ( query.FromTimeUtc == 2 || query.FromTimeUtc == DateTime.MaxValue.Ticks )
+      else if ( query.FromTimeUtc == PerformanceDataQueryTokens.DateTimeLastDate || query.FromTimeUtc == DateTime.MaxValue.Ticks )
         fromTimeUtc = DateTime.MaxValue;
       else
         fromTimeUtc = new DateTime( query.FromTimeUtc.Value );
@@ -403,9 +403,9 @@ namespace LanroLia.PerformanceManagement.ResourceMonitor
       // Eval end time
       if ( !query.ToTimeUtc.HasValue )
         toTimeUtc = DateTime.MaxValue;
-      else if ( query.ToTimeUtc == 1 || query.ToTimeUtc == DateTime.MinValue.Ticks )
+      else if ( query.ToTimeUtc == PerformanceDataQueryTokens.DateTimeNow || query.ToTimeUtc == DateTime.MinValue.Ticks )
         toTimeUtc = curTimeUtc;
-      else if ( query.ToTimeUtc == 2 || query.ToTimeUtc == DateTime.MaxValue.Ticks )
+      else if ( query.ToTimeUtc == PerformanceDataQueryTokens.DateTimeLastDate || query.ToTimeUtc == DateTime.MaxValue.Ticks )
         toTimeUtc = DateTime.MaxValue;
       else if ( query.ToTimeUtc < 0 )
       {

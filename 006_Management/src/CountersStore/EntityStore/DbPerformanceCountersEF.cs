@@ -248,7 +248,7 @@ namespace LanroLia.PerformanceManagement.CountersStore.EntityStore
 
         private List<int> GetDefaultCounterContextIds()
         {
-            return new List<int>() { 1,2 };
+            return new List<int>() { PerformanceDbContext.DefaultPerformanceCounterContextNoneId, PerformanceDbContext.DefaultPerformanceCounterContextTotalId };
         }
     }
 }

@@ -68,8 +68,8 @@ namespace LanroLia.PerformanceManagement.CountersStore.InMemoryStore
 
         public long BulkInsertCounters(string hostName, string performanceCollectorName, IPerformanceLogResourceReader data)
         {
-            var logger = _performanceDataStores.GetValueOrDefault(hostName.ToLowerInvariant())?.GetLog(performanceCollectorName);
-            if (logger == null)
+            var collectorLog = _performanceDataStores.GetValueOrDefault(hostName.ToLowerInvariant())?.GetLog(performanceCollectorName);
+            if (collectorLog == null)
             {
                 return 0;
             }
@@ -81,7 +81,7 @@ namespace LanroLia.PerformanceManagement.CountersStore.InMemoryStore
             {
                 var logEntry = data.Current;
                 var counterId = _dbContext.CountersInfo.RegisterCounter(logEntry.CounterName);
-                if (logger.AddCounterData(logEntry.TimeStampUtc, counterId, logEntry.PerformanceSample))
+                if (collectorLog.AddCounterData(logEntry.TimeStampUtc, counterId, logEntry.PerformanceSample))
                 {
                     entriesAdded++;
                 }
@@ -234,7 +234,7 @@ namespace LanroLia.PerformanceManagement.CountersStore.InMemoryStore
             if (_performanceData.Count == MaxCountersNumber)
             {
                 // Remove the oldest record to free the place
-                var overwrittenFirst= _performanceData.Take();
+                _performanceData.Take();
             }
 
             _performanceData.Add(logEntry);

@@ -99,7 +99,7 @@ namespace LanroLia.PerformanceManagement.CountersStore.EntityStore.Model
                         .Select(c => (CounterId: performanceCountersByName.FirstOrDefault(p => p.FullName == c.GetTemplateFullName())?.Id, Instance: c.GetInstanceObject()))
                         .ToList();
                     counterSamples = counterSamples.Where(t => requestedInstances.Any(r => r.CounterId == t.CounterId &&
-                        (r.Instance.IsAll ? t.CounterContextId > 2 : !r.Instance.IsTotal || t.CounterContextId == 2)));
+                        (r.Instance.IsAll ? t.CounterContextId > PerformanceDbContext.DefaultPerformanceCounterContextTotalId : !r.Instance.IsTotal || t.CounterContextId == PerformanceDbContext.DefaultPerformanceCounterContextTotalId)));
 
                     var performanceData = counterSamples.Select(cs => new PerformanceCounterEntry
                     {

@@ -101,7 +101,7 @@ namespace LanroLia.PerformanceManagement
                 }
             }
 
-            counterSampleList?.ForEach(perfData => perfData.Value = perfData.Value > 1 ? Math.Round(perfData.Value, 2) : Math.Round(perfData.Value, 4));
+            counterSampleList?.ForEach(perfData => perfData.Value = perfData.Value > 1 ? Math.Round(perfData.Value, DefaultDecimalPrecisionForBigData) : Math.Round(perfData.Value, DefaultDecimalPrecision));
 
             return counterSampleList;
         }
@@ -276,32 +276,32 @@ namespace LanroLia.PerformanceManagement
             }
 
             int maxSamples = 0;
-            double capacityToTicks = (double)1;
+            double secondsInRange = 1;
 
             switch (samplingRange.Range)
             {
                 case EDataSamplingRange.SamplingMinute:
                     {
                         maxSamples = 24 * 60;
-                        capacityToTicks = 60;
+                        secondsInRange = 60;
                         break;
                     }
                 case EDataSamplingRange.SamplingHour:
                     {
                         maxSamples = 24 * 365;
-                        capacityToTicks = 3600;
+                        secondsInRange = 3600;
                         break;
                     }
                 case EDataSamplingRange.SamplingDay:
                     {
                         maxSamples = 365;
-                        capacityToTicks = 86400;
+                        secondsInRange = 86400;
                         break;
                     }
                 case EDataSamplingRange.SamplingMonth:
                     {
                         maxSamples = 120;
-                        capacityToTicks = 2592000;
+                        secondsInRange = 2592000;
                         break;
                     }
                 case EDataSamplingRange.SamplingSecond:
@@ -316,7 +316,7 @@ namespace LanroLia.PerformanceManagement
             }
 
             TimeSpan timeSpan = requestedToUtc - requestedFromUtc;
-            long estimatedNoOfEntries = Convert.ToInt64((timeSpan.TotalSeconds / samplingRange.RangeFactor / capacityToTicks));
+            long estimatedNoOfEntries = Convert.ToInt64((timeSpan.TotalSeconds / samplingRange.RangeFactor / secondsInRange));
 
             if(estimatedNoOfEntries > maxSamples)
             {
