@@ -104,7 +104,7 @@ namespace LanroLia.Platform.InterfaceProvider.PerformanceDataService
                 UseRequestLogging       = true,
                 Swagger = new SwaggerSettings
                 {
-                    Contract            = Settings.Swagger.SupportContact,
+                    Contact             = Settings.Swagger.SupportContact,
                     ApiFileName         = Settings.Swagger.ApiFileName,
                     EndPointPath        = Settings.Swagger.EndPointPath,
                     EndpointDescription = Settings.Swagger.EndpointDescription

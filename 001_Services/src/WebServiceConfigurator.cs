@@ -98,7 +98,7 @@ namespace LanroLia.Platform.InterfaceProvider.PerformanceDataService
         }
 
         /// <summary>
-        /// Swaggers the define documentation.
+        /// Defines the Swagger document.
         /// </summary>
         protected override void SwaggerDefineDoc(SwaggerGenOptions options)
         {
@@ -108,7 +108,7 @@ namespace LanroLia.Platform.InterfaceProvider.PerformanceDataService
                 Version        = _settings.ProviderApiVerStr,
                 Description    = _settings.ProviderApiDescription,
                 TermsOfService = new Uri("None", UriKind.Relative),
-                Contact        = _settings.Swagger.Contract
+                Contact        = _settings.Swagger.Contact
             });
         }
     }

@@ -7,7 +7,7 @@ namespace LanroLia.Common.InterfaceProvider.Rest.Configuration
     {
         public InterfaceProviderRestSettings(OpenApiContact contact)
         {
-            Swagger = new SwaggerSettings { Contract = contact };
+            Swagger = new SwaggerSettings { Contact = contact };
         }
 
         /// <summary>HTTP port.</summary>
@@ -30,7 +30,7 @@ namespace LanroLia.Common.InterfaceProvider.Rest.Configuration
 
     public class SwaggerSettings
     {
-        public OpenApiContact Contract { get; set; }
+        public OpenApiContact Contact { get; set; }
         /// <summary>XML doc file, in the local path.</summary>
         public string ApiFileName { get; set; }
         public string EndPointPath { get; set; }
