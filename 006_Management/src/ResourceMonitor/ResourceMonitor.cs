@@ -74,7 +74,7 @@ namespace LanroLia.PerformanceManagement.ResourceMonitor
     }
 
     /// <summary>
-    /// Get last available data from agarigation database for specified counter names.
+    /// Get last available data from aggregation database for specified counter names.
     /// </summary>
     /// <param name="resourceCounterNames">The resource counter names.</param>
     /// <param name="counterSetName">The collector set name.</param>
@@ -82,7 +82,7 @@ namespace LanroLia.PerformanceManagement.ResourceMonitor
     public List<ResourceEndpointData> GetLastData( IEnumerable<string> resourceCounterNames, string counterSetName = null )
     {
       const string  defLanroliaCollectorSetname = "lanrolia.perf";
-      var           dtCounterSetName = counterSetName == null ? defLanroliaCollectorSetname : counterSetName;
+      var           collectorSetName = counterSetName == null ? defLanroliaCollectorSetname : counterSetName;
 
       ResourceEndpointData[]  res;
 
@@ -94,7 +94,7 @@ namespace LanroLia.PerformanceManagement.ResourceMonitor
           return new List<ResourceEndpointData>();
 
         //
-        res = _registeredHosts.Where( x => x.Value != null && GetCounterFromKey( x.Key ) == dtCounterSetName)
+        res = _registeredHosts.Where( x => x.Value != null && GetCounterFromKey( x.Key ) == collectorSetName)
                               .Select( t => new ResourceEndpointData(
                                                                       GetHostFromKey( t.Key ),
                                                                       t.Value.GetLastSamples( resourceCounterNames )
@@ -107,7 +107,7 @@ namespace LanroLia.PerformanceManagement.ResourceMonitor
     }
 
     /// <summary>
-    /// Get last available data from agarigation database for specified counter name.
+    /// Get last available data from aggregation database for specified counter name.
     /// </summary>
     /// <param name="resourceCounter">The resource counter name.</param>
     /// <param name="counterSetName">The collector set name.</param>

@@ -68,7 +68,7 @@ namespace LanroLia.PerformanceManagement.CountersStore.EntityStore
             {
                 lock (dbCtx.AcquireLock)
                 {
-                    //idx: Get host and collector info
+                    // Get host and collector info
                     var host = dbCtx.Hosts.AsNoTracking().SingleOrDefault(h => h.DnsHostName == (hostName.ToLowerInvariant()));
                     if (host == null)
                         throw new ArgumentException($"No registered host [Name:'{hostName}'] found.");
@@ -76,12 +76,12 @@ namespace LanroLia.PerformanceManagement.CountersStore.EntityStore
                     if (collector == null)
                         throw new ArgumentException($"No registered collector [Name:'{performanceCollectorName}'] found.");
 
-                    //idx: Get counters and counter instances
+                    // Get counters and counter instances
                     var counters = data.GetCountersInfo().Select(t => t.Counter);
                     var contextsByCounter = counters.Select(c => c.Instance).Where(i => i != null && i != "").Distinct();
                     var countersByName = counters.Select(c => c.GetTemplateFullName()).Distinct();
 
-                    //idx: Update new counters, counter instances data in DB
+                    // Update new counters, counter instances data in DB
                     dbCtx.Set<MdlPerformanceCounterInfo>()
                         .AddRange(countersByName.Where(cn => dbCtx.Counters.FirstOrDefault(t => t.FullName == cn) == null)
                         .Select(ncn => MdlPerformanceCounterInfo.Create(ncn)).ToArray());
@@ -91,7 +91,7 @@ namespace LanroLia.PerformanceManagement.CountersStore.EntityStore
 
                     dbCtx.SaveChanges();
 
-                    //idx: Save counter samples in DB
+                    // Save counter samples in DB
                     while (data.ReadNext() != null)
                     {
                         var perfData = data.Current;
@@ -150,7 +150,7 @@ namespace LanroLia.PerformanceManagement.CountersStore.EntityStore
 
         public void RemoveHostCounters(string hostName, string performanceCollectorName)
         {
-            #region idx: Parameters check
+            #region Parameters check
 
             if (String.IsNullOrEmpty(hostName))
             {
