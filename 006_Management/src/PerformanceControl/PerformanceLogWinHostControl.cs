@@ -207,7 +207,7 @@ logman start ""{EscapePsString(dataCollectorSetName)}"" |Out-Null
 $scheduleObject = New-Object -ComObject schedule.service
 $scheduleObject.connect()
 $rootFolder = $scheduleObject.GetFolder(""\"")
-$commandResult = $rootFolder.DeleteFolder(""LanroLia"",$unll)
+$commandResult = $rootFolder.DeleteFolder(""LanroLia"",$null)
 ";
 
             ExecuteRemotePsCommand(psCommand);

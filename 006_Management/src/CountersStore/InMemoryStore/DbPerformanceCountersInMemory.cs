@@ -299,7 +299,7 @@ namespace LanroLia.PerformanceManagement.CountersStore.InMemoryStore
     /// <remarks> Used as a storage for of the database with the performance counter data in memory. </remarks>
     class TbPerformanceCountersInfo : IPerformanceCountersRegistry
     {
-        private const int UndefienedId = 0;
+        private const int UndefinedId = 0;
         Dictionary<int, string> _countersKeyToSystemName;
         private PerformanceDbContext _dbContext;
 
